@@ -1,0 +1,5 @@
+/// <summary>
+/// This is an empty class with no members.
+/// </summary>
+public class EditorBallFragController {
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEditor;
+
+/// <summary>
+/// Declares no members and adds no editor behaviour.
+/// </summary>
+public class EditorItemRankController
+{
+	
+
+}
