@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Starts the game: the scoreboard stand-in on 127.0.0.1 and the console player pointed at it
+# through http_proxy; the server stops when the player exits. Arguments go to the player
+# (a scene name). Commands are typed on standard input.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build Game.slnx -nologo -v q -clp:NoSummary >&2
+PORT=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
+dotnet stubs/Scoreboard/bin/Debug/net10.0/Scoreboard.dll --urls "http://127.0.0.1:$PORT" &
+SERVER=$!
+trap 'kill $SERVER 2>/dev/null || true' EXIT
+for _ in $(seq 100); do (echo > "/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && break; sleep 0.1; done
+http_proxy="http://127.0.0.1:$PORT" dotnet player/bin/Debug/net10.0/Player.dll "$@"
