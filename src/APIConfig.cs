@@ -403,7 +403,7 @@ public class APIConfig : MonoBehaviour
             ));
     }
 
-    public void RequestSetUserSkin(Action<RequestResult> callback)
+    public void RequestSetUserSkin(Action<RequestResult> callback = null)
     {
         if (!MyFacebookUtil.IsLoginFB())
         {

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Thirdparty;
 using UnityEngine;
 
 /// <summary>

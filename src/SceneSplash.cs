@@ -8,6 +8,8 @@ public class SceneSplash : MyScene
 
         Application.targetFrameRate = 60;
 
+        OneSignalManager.getInstance();
+
         ApplicationConfig.getInstance().StartRequestConfig((bool isSuccess) =>
         {
         });
