@@ -59,12 +59,14 @@ public static class Program
         }
     }
 
-    /// <summary>Scenes are not written: the root carries the scene's script (SceneHome; ModeJump gives
+    /// <summary>Scenes are not written: a main camera, and the root carries the scene's script (SceneHome; ModeJump gives
     /// SceneModeJump), and each of its own null reference fields gets a blank placeholder child.</summary>
     private static void BuildSceneRoot(string sceneName)
     {
         string scriptName = sceneName.StartsWith("Scene") ? sceneName : "Scene" + sceneName;
         Type script = s_Game.GetType(scriptName);
+        // like a new Unity scene, each scene has its main camera
+        new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
         var root = new GameObject(sceneName);
         if (script == null) { Console.WriteLine("player: no script " + scriptName); return; }
         root.SetActive(false);

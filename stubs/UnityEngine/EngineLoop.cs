@@ -45,7 +45,10 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in GameObject.s_Live.ToArray()) if (go && go.transform.parent == null) DestroyNow(go);
+            // OnDestroy handlers may create objects again (singletons): destroy until none is left
+            for (int pass = 0; pass < 5 && GameObject.s_Live.Count > 0; pass++)
+                foreach (var go in GameObject.s_Live.ToArray()) if (go && go.transform.parent == null) DestroyNow(go);
+            foreach (var go in GameObject.s_Live.ToArray()) go.m_Destroyed = true;
             GameObject.s_Live.Clear();
             s_Behaviours.Clear(); s_PendingDestroy.Clear(); s_EndOfFrame.Clear();
             lock (s_MainThread) s_MainThread.Clear();
