@@ -60,7 +60,7 @@ public abstract class GameTest : IDisposable
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        string dll = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "stubs", "Scoreboard", "bin", "Debug", "net10.0", "Scoreboard.dll");
+        string dll = Path.Combine(AppContext.BaseDirectory, "Scoreboard.dll");
         var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{port}")
         {
             RedirectStandardOutput = true,

@@ -1,0 +1,7 @@
+using Xunit;
+
+public class LaunchTests : GameTest
+{
+    [Fact]
+    public void Placeholder() { }
+}
