@@ -17,6 +17,7 @@ public abstract class GameTest : IDisposable
 {
     private static readonly Lazy<int> s_ServerPort = new Lazy<int>(StartScoreboard);
     private readonly string m_DataPath;
+    private TextWriter m_ConsoleBefore;
 
     protected GameTest()
     {
@@ -33,6 +34,7 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         EngineLoop.Reset();
+        if (m_ConsoleBefore != null) Console.SetOut(m_ConsoleBefore);
         try { Directory.Delete(m_DataPath, true); } catch (IOException) { }
     }
 
@@ -46,6 +48,15 @@ public abstract class GameTest : IDisposable
             EngineLoop.Step();
             System.Threading.Thread.Sleep(1);
         }
+    }
+
+    /// <summary>Collects what the game prints from now until the test ends.</summary>
+    protected StringWriter CaptureConsole()
+    {
+        var writer = new StringWriter();
+        m_ConsoleBefore ??= Console.Out;
+        Console.SetOut(TextWriter.Synchronized(writer));
+        return writer;
     }
 
     protected static void LogInAs(string id, string name)
