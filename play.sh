@@ -6,7 +6,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build Game.slnx -nologo -v q -clp:NoSummary >&2
 PORT=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
-dotnet stubs/Scoreboard/bin/Debug/net10.0/Scoreboard.dll --urls "http://127.0.0.1:$PORT" &
+dotnet stubs/Scoreboard/bin/Debug/net10.0/Scoreboard.dll --urls "http://127.0.0.1:$PORT" --Logging:LogLevel:Default=Warning &
 SERVER=$!
 trap 'kill $SERVER 2>/dev/null || true' EXIT
 for _ in $(seq 100); do (echo > "/dev/tcp/127.0.0.1/$PORT") 2>/dev/null && break; sleep 0.1; done

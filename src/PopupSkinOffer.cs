@@ -40,8 +40,8 @@ public class PopupSkinOffer : MonoBehaviour
         return instance;
     }
 
-    // Use this for initialization
-    void Start()
+    // Hidden as soon as it is created, so the Show that follows getInstance in the same frame stays shown
+    void OnEnable()
     {
         Hide();
     }
