@@ -961,9 +961,9 @@ public class MainGameUI : MonoBehaviour
 
         float delayShowBtns = 0.5f;
 
-        // Coins are credited only after the count-up loop finishes. Stopping the coroutine early
-        // would skip the credit.
-        GameConfig.ReceiveCoin(m_RewardMore);
+        // Coins are credited only after the count-up loop finishes, the base reward with the extra
+        // one, since the claim button is gone. Stopping the coroutine early would skip the credit.
+        GameConfig.ReceiveCoin(m_Reward + m_RewardMore);
         m_UIUserInfo.UpdateCoin(GameConfig.GetCoin(), true);
 
         Invoke("ShowGameOverBtnNoReward", delayShowBtns);
@@ -1296,8 +1296,8 @@ public class MainGameUI : MonoBehaviour
         SoundManager.getInstance().PlaySound(SoundConfig.sfx_click);
 
         MyPopup.getInstance().ShowPopupLoading("Waiting", false, 2f);
-        // Only the extra coins are stored, because the base reward is credited separately. With
-        // m_RewardX 2 and a reward of 370, m_RewardMore is 370 and the total becomes 740.
+        // Only the extra coins are stored; the base reward is credited with them once the video
+        // pays. With m_RewardX 2 and a reward of 370, m_RewardMore is 370 and the total is 740.
         m_RewardMore = (m_RewardX - 1) * m_Reward;
 
         if (m_RewardX > 2)

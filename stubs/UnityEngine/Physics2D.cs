@@ -1,4 +1,4 @@
-// Stand-in for Unity's 2D physics (Physics2D, Rigidbody2D, Collider2D and its circle, box and edge kinds, Collision2D, ContactPoint2D): bodies move, overlaps are reported, nothing bounces.
+// Stand-in for Unity's 2D physics (Physics2D, Rigidbody2D, Collider2D and its circle, box and edge kinds, DistanceJoint2D, Collision2D, ContactPoint2D): bodies move, overlaps are reported, nothing bounces.
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +20,7 @@ namespace UnityEngine
 
         internal static readonly List<Rigidbody2D> s_Bodies = new List<Rigidbody2D>();
         internal static readonly List<Collider2D> s_Colliders = new List<Collider2D>();
+        internal static readonly List<DistanceJoint2D> s_Joints = new List<DistanceJoint2D>();
         private static readonly Dictionary<(int, int), Contact> s_Contacts = new Dictionary<(int, int), Contact>();
 
         private sealed class Contact { internal Collider2D a, b; internal bool trigger; }
@@ -47,7 +48,7 @@ namespace UnityEngine
             EngineLoop.s_OnFixedStep += Step;
             EngineLoop.s_OnReset += () =>
             {
-                s_Bodies.Clear(); s_Colliders.Clear(); s_Contacts.Clear();
+                s_Bodies.Clear(); s_Colliders.Clear(); s_Joints.Clear(); s_Contacts.Clear();
                 gravity = s_DefaultGravity;
             };
         }
@@ -59,6 +60,8 @@ namespace UnityEngine
             float dt = Time.fixedDeltaTime;
             foreach (var body in s_Bodies.ToArray())
                 if (body && body.gameObject.activeInHierarchy) body.Move(dt);
+            foreach (var joint in s_Joints.ToArray())
+                if (joint && joint.isActiveAndEnabled) joint.Hold();
             FindContacts();
         }
 
@@ -223,7 +226,8 @@ namespace UnityEngine
             foreach (var x in v) { float d = Vector2.Dot(x, axis); if (d < min) min = d; if (d > max) max = d; }
         }
 
-        // Separating axes between the cores; true with the axis of least overlap when none separates.
+        // Separating axes between the cores; true with the axis of least overlap when none separates (a point core, a
+        // circle's centre, projects to one value: inside a polygon it overlaps each axis by 0).
         private static bool CoresIntersect(Vector2[] p, Vector2[] q, out Vector2 best)
         {
             best = Vector2.zero;
@@ -236,7 +240,7 @@ namespace UnityEngine
                     Project(p, axis, out float pmin, out float pmax);
                     Project(q, axis, out float qmin, out float qmax);
                     float overlap = Math.Min(pmax, qmax) - Math.Max(pmin, qmin);
-                    if (overlap <= 0) return false;
+                    if (overlap < 0) return false;
                     if (overlap < least) { least = overlap; best = axis; }
                 }
             return any;
@@ -423,6 +427,37 @@ namespace UnityEngine
                 pieces.Add(new Physics2D.Piece(new[] { prev, next }, r));
                 prev = next;
             }
+        }
+    }
+
+    /// <summary>
+    /// Keeps the connected body at 'distance' from this object, which stays put (a rod from a fixed
+    /// point: the body swings as a pendulum). Nothing holds the body once the joint's object is
+    /// inactive or the joint disabled.
+    /// </summary>
+    public class DistanceJoint2D : Behaviour, IEngineComponent
+    {
+        private Rigidbody2D m_ConnectedBody;
+        private float m_Distance = 1f;
+
+        public Rigidbody2D connectedBody { get => m_ConnectedBody; set => m_ConnectedBody = value; }
+        public float distance { get => m_Distance; set => m_Distance = Math.Max(0.005f, value); }
+
+        void IEngineComponent.OnActivate() => Physics2D.Add(Physics2D.s_Joints, this);
+        void IEngineComponent.OnDeactivate() => Physics2D.s_Joints.Remove(this);
+
+        internal void Hold()
+        {
+            Rigidbody2D own = GetComponent<Rigidbody2D>();
+            Rigidbody2D body = m_ConnectedBody;
+            if (!body || !body.gameObject.activeInHierarchy || !body.simulated || own && !own.simulated) return;
+            Vector2 anchor = transform.position;
+            Vector2 d = body.position - anchor;
+            float length = d.magnitude;
+            if (length < 1e-6f) return;
+            Vector2 n = d / length;
+            body.position = anchor + n * m_Distance;
+            body.velocity -= n * Vector2.Dot(body.velocity, n);
         }
     }
 
