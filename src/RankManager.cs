@@ -8,7 +8,7 @@ using SimpleJSON;
 /// indexed by game_mode from 0 to numberGameMode - 1.
 /// </summary>
 public class RankManager : MonoBehaviour {
-    public static int numberGameMode = 3;
+    public static int numberGameMode = 4;
     [System.Serializable]
     public enum RankTime
     {

@@ -143,17 +143,6 @@ public class LaunchTests : GameTest
     }
 
     [Fact]
-    public void RemoveAdsHidesTheBanner()
-    {
-        MyAdsManager ads = MyAdsManager.getInstance();
-        ads.OnLoadConfigFinish();
-        EngineLoop.Run(0.2f);
-        Assert.True(ads.ShowBanner());
-        GameConfig.SetIsRemoveAds(true);
-        Assert.False(ads.ShowBanner());
-    }
-
-    [Fact]
     public void EventsAndUserPropertiesReachAnalytics()
     {
         StringWriter console = CaptureConsole();

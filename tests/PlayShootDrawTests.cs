@@ -103,6 +103,14 @@ public class PlayShootDrawTests : PlayScene
         Assert.Equal(3, target.transform.position.x); // 2 in from the edge, under the current hoop
     }
 
+    [Fact]
+    public void DrawGameOverReachesTheSummaryButtons()
+    {
+        SceneModeDunkLine scene = OpenDraw();
+        scene.m_MainGameUI.CheckToShowGameOver();
+        RunUntil(() => scene.m_MainGameUI.m_LayoutBtns.activeInHierarchy);
+    }
+
     /// <summary>Keeps the ball still, as if resting on a rim, so only the rules act.</summary>
     private static void HoldBall() => Object.FindObjectOfType<BallController>().m_RigidBody.simulated = false;
 
