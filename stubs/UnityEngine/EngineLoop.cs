@@ -18,8 +18,6 @@ namespace UnityEngine
         public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup => (float)EngineLoop.s_Clock.Elapsed.TotalSeconds;
-        public static float timeSinceLevelLoad => time - EngineLoop.s_LevelLoadTime;
     }
 
     /// <summary>The frame loop: Step runs one frame (fixed steps and physics, Start, Update, coroutines and
@@ -236,7 +234,6 @@ namespace UnityEngine
             {
                 case null: return Time.frameCount >= c.m_ResumeFrame;
                 case WaitForSeconds _: return Time.time >= c.m_WaitUntil;
-                case WaitForSecondsRealtime _: return Time.unscaledTime >= c.m_WaitUntil;
                 case AsyncOperation op: return op.isDone;
                 case Coroutine inner: return inner.m_Done;
                 default: return Time.frameCount >= c.m_ResumeFrame;
@@ -264,7 +261,6 @@ namespace UnityEngine
                 c.m_Wait = y;
                 c.m_ResumeFrame = Time.frameCount + 1;
                 if (y is WaitForSeconds w) c.m_WaitUntil = Time.time + w.m_Seconds;
-                else if (y is WaitForSecondsRealtime wr) c.m_WaitUntil = Time.unscaledTime + wr.m_Seconds;
                 else if (y is WaitForEndOfFrame) s_EndOfFrame.Add(c);
                 return;
             }
