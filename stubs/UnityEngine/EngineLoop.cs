@@ -12,10 +12,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
@@ -26,7 +24,6 @@ namespace UnityEngine
     {
         internal static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         internal static bool s_CreatingAssets;
-        internal static float s_LevelLoadTime;
         private static float s_FixedAccumulator;
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<(Object obj, float at)> s_PendingDestroy = new List<(Object, float)>();
@@ -50,8 +47,8 @@ namespace UnityEngine
             GameObject.s_Live.Clear();
             s_Behaviours.Clear(); s_PendingDestroy.Clear(); s_EndOfFrame.Clear();
             lock (s_MainThread) s_MainThread.Clear();
-            Time.time = 0; Time.deltaTime = 0; Time.fixedTime = 0; Time.frameCount = 0; Time.timeScale = 1; Time.unscaledTime = 0;
-            s_FixedAccumulator = 0; s_LevelLoadTime = 0;
+            Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0; Time.timeScale = 1;
+            s_FixedAccumulator = 0;
             s_OnReset?.Invoke();
         }
 
@@ -65,7 +62,7 @@ namespace UnityEngine
         public static void Step(float dt = 1f / 60f)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = dt; Time.unscaledTime += dt;
+            Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
 
@@ -77,7 +74,6 @@ namespace UnityEngine
             while (s_FixedAccumulator >= Time.fixedDeltaTime)
             {
                 s_FixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 float keep = Time.deltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
                 foreach (var b in Snapshot()) if (Runs(b)) CallMessage(b, "FixedUpdate", null, false);
@@ -340,7 +336,6 @@ namespace UnityEngine
         {
             foreach (var go in GameObject.s_Live.ToArray())
                 if (go && go.transform.parent == null && !go.m_KeepOnLoad) DestroyNow(go);
-            s_LevelLoadTime = Time.time;
         }
     }
 
