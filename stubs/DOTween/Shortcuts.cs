@@ -61,27 +61,24 @@ namespace DG.Tweening
 
         public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration)
         {
-            float from = 0;
-            return new Tweener(target, duration,
-                () => from = target.color.a,
-                f =>
-                {
-                    Color c = target.color;
-                    c.a = from + (endValue - from) * f;
-                    target.color = c;
-                });
+            return Fade(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
         public static Tweener DOFade(this Text target, float endValue, float duration)
         {
+            return Fade(target, () => target.color, c => target.color = c, endValue, duration);
+        }
+
+        private static Tweener Fade(Object target, System.Func<Color> get, System.Action<Color> set, float endValue, float duration)
+        {
             float from = 0;
             return new Tweener(target, duration,
-                () => from = target.color.a,
+                () => from = get().a,
                 f =>
                 {
-                    Color c = target.color;
+                    Color c = get();
                     c.a = from + (endValue - from) * f;
-                    target.color = c;
+                    set(c);
                 });
         }
 

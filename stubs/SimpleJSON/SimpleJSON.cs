@@ -3,10 +3,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
+using System.Text.Json;
 
 namespace SimpleJSON
 {
-    /// <summary>Entry point: <c>JSON.Parse(text)</c>. Empty or malformed text throws a FormatException.</summary>
+    /// <summary>Entry point: <c>JSON.Parse(text)</c>. Empty or malformed text throws.</summary>
     public static class JSON
     {
         public static JSONNode Parse(string text)
@@ -134,31 +135,7 @@ namespace SimpleJSON
 
         internal static void WriteString(StringBuilder sb, string s)
         {
-            sb.Append('"');
-            foreach (char c in s)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
-                    default:
-                        if (c < ' ')
-                        {
-                            sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        }
-                        else
-                        {
-                            sb.Append(c);
-                        }
-                        break;
-                }
-            }
-            sb.Append('"');
+            sb.Append(JsonSerializer.Serialize(s));
         }
     }
 
@@ -324,211 +301,39 @@ namespace SimpleJSON
         internal override void WriteTo(StringBuilder sb) { sb.Append("null"); }
     }
 
-    internal sealed class JSONParser
+    /// <summary>Reads the text with System.Text.Json and builds the nodes.</summary>
+    internal static class JSONParser
     {
-        private readonly string m_Text;
-        private int m_Pos;
-
-        private JSONParser(string text) { m_Text = text; }
-
         public static JSONNode ParseDocument(string text)
         {
             if (text == null)
             {
                 throw new FormatException("JSON: no text to parse");
             }
-            JSONParser p = new JSONParser(text);
-            p.SkipSpace();
-            JSONNode node = p.ParseValue();
-            p.SkipSpace();
-            if (p.m_Pos != text.Length)
+            using (JsonDocument doc = JsonDocument.Parse(text))
             {
-                throw p.Error("unexpected text after the value");
-            }
-            return node;
-        }
-
-        private FormatException Error(string what)
-        {
-            return new FormatException("JSON: " + what + " at position " + m_Pos);
-        }
-
-        private void SkipSpace()
-        {
-            while (m_Pos < m_Text.Length && char.IsWhiteSpace(m_Text[m_Pos]))
-            {
-                m_Pos++;
+                return Build(doc.RootElement);
             }
         }
 
-        private char Peek()
+        private static JSONNode Build(JsonElement e)
         {
-            if (m_Pos >= m_Text.Length)
+            switch (e.ValueKind)
             {
-                throw Error("unexpected end of text");
+                case JsonValueKind.Object:
+                    JSONObject obj = new JSONObject();
+                    foreach (JsonProperty p in e.EnumerateObject()) obj.Add(p.Name, Build(p.Value));
+                    return obj;
+                case JsonValueKind.Array:
+                    JSONArray arr = new JSONArray();
+                    foreach (JsonElement item in e.EnumerateArray()) arr.Add(Build(item));
+                    return arr;
+                case JsonValueKind.String: return new JSONString(e.GetString());
+                case JsonValueKind.Number: return new JSONNumber(e.GetRawText());
+                case JsonValueKind.True: return new JSONBool(true);
+                case JsonValueKind.False: return new JSONBool(false);
+                default: return new JSONNullValue();
             }
-            return m_Text[m_Pos];
-        }
-
-        private void Expect(char c)
-        {
-            if (Peek() != c)
-            {
-                throw Error("expected '" + c + "'");
-            }
-            m_Pos++;
-        }
-
-        private JSONNode ParseValue()
-        {
-            char c = Peek();
-            switch (c)
-            {
-                case '{': return ParseObject();
-                case '[': return ParseArray();
-                case '"': return new JSONString(ParseString());
-                case 't': ExpectWord("true"); return new JSONBool(true);
-                case 'f': ExpectWord("false"); return new JSONBool(false);
-                case 'n': ExpectWord("null"); return new JSONNullValue();
-                default:
-                    if (c == '-' || (c >= '0' && c <= '9'))
-                    {
-                        return ParseNumber();
-                    }
-                    throw Error("unexpected character '" + c + "'");
-            }
-        }
-
-        private void ExpectWord(string word)
-        {
-            if (string.CompareOrdinal(m_Text, m_Pos, word, 0, word.Length) != 0)
-            {
-                throw Error("expected " + word);
-            }
-            m_Pos += word.Length;
-        }
-
-        private JSONObject ParseObject()
-        {
-            JSONObject obj = new JSONObject();
-            Expect('{');
-            SkipSpace();
-            if (Peek() == '}')
-            {
-                m_Pos++;
-                return obj;
-            }
-            while (true)
-            {
-                SkipSpace();
-                if (Peek() != '"')
-                {
-                    throw Error("expected a key");
-                }
-                string key = ParseString();
-                SkipSpace();
-                Expect(':');
-                SkipSpace();
-                obj.Add(key, ParseValue());
-                SkipSpace();
-                if (Peek() == ',')
-                {
-                    m_Pos++;
-                    continue;
-                }
-                Expect('}');
-                return obj;
-            }
-        }
-
-        private JSONArray ParseArray()
-        {
-            JSONArray arr = new JSONArray();
-            Expect('[');
-            SkipSpace();
-            if (Peek() == ']')
-            {
-                m_Pos++;
-                return arr;
-            }
-            while (true)
-            {
-                SkipSpace();
-                arr.Add(ParseValue());
-                SkipSpace();
-                if (Peek() == ',')
-                {
-                    m_Pos++;
-                    continue;
-                }
-                Expect(']');
-                return arr;
-            }
-        }
-
-        private string ParseString()
-        {
-            Expect('"');
-            StringBuilder sb = new StringBuilder();
-            while (true)
-            {
-                char c = Peek();
-                m_Pos++;
-                if (c == '"')
-                {
-                    return sb.ToString();
-                }
-                if (c != '\\')
-                {
-                    sb.Append(c);
-                    continue;
-                }
-                char e = Peek();
-                m_Pos++;
-                switch (e)
-                {
-                    case '"': sb.Append('"'); break;
-                    case '\\': sb.Append('\\'); break;
-                    case '/': sb.Append('/'); break;
-                    case 'b': sb.Append('\b'); break;
-                    case 'f': sb.Append('\f'); break;
-                    case 'n': sb.Append('\n'); break;
-                    case 'r': sb.Append('\r'); break;
-                    case 't': sb.Append('\t'); break;
-                    case 'u':
-                        if (m_Pos + 4 > m_Text.Length)
-                        {
-                            throw Error("bad \\u escape");
-                        }
-                        int code;
-                        if (!int.TryParse(m_Text.Substring(m_Pos, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-                        {
-                            throw Error("bad \\u escape");
-                        }
-                        sb.Append((char)code);
-                        m_Pos += 4;
-                        break;
-                    default:
-                        throw Error("bad escape '\\" + e + "'");
-                }
-            }
-        }
-
-        private JSONNumber ParseNumber()
-        {
-            int start = m_Pos;
-            while (m_Pos < m_Text.Length && "+-0123456789.eE".IndexOf(m_Text[m_Pos]) >= 0)
-            {
-                m_Pos++;
-            }
-            string text = m_Text.Substring(start, m_Pos - start);
-            double d;
-            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
-            {
-                m_Pos = start;
-                throw Error("bad number '" + text + "'");
-            }
-            return new JSONNumber(text);
         }
     }
 }

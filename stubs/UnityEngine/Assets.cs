@@ -23,7 +23,6 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
         public void Apply() { }
         public byte[] EncodeToPNG() => m_Data;
-        public byte[] EncodeToJPG() => m_Data;
     }
 
     public class Sprite : Object

@@ -90,7 +90,6 @@ namespace UnityEngine
     {
         private string m_Playing;
         public bool isPlaying => m_Playing != null;
-        public bool IsPlaying(string name) => m_Playing == name;
         public bool Play(string animation) { m_Playing = animation; return true; }
         public void Stop() { m_Playing = null; }
     }

@@ -300,7 +300,6 @@ namespace UnityEngine
         /// <summary>Degrees per second, counter-clockwise.</summary>
         public float angularVelocity { get => m_AngularVelocity; set { m_AngularVelocity = value; if (value != 0) m_Sleeping = false; } }
         public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
-        public float mass { get => m_Mass; set => m_Mass = value > 0 ? value : 1e-4f; }
         public RigidbodyType2D bodyType
         {
             get => m_BodyType;
@@ -310,7 +309,6 @@ namespace UnityEngine
                 if (value == RigidbodyType2D.Static) { m_Velocity = Vector2.zero; m_AngularVelocity = 0; }
             }
         }
-        public bool isKinematic { get => m_BodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         /// <summary>A body that is not simulated does not move, and its colliders touch nothing.</summary>
         public bool simulated { get => m_Simulated; set => m_Simulated = value; }
         public CollisionDetectionMode2D collisionDetectionMode { get => m_CollisionDetectionMode; set => m_CollisionDetectionMode = value; }
@@ -339,8 +337,6 @@ namespace UnityEngine
         }
         public void Sleep() { m_Sleeping = true; m_Velocity = Vector2.zero; m_AngularVelocity = 0; m_Force = Vector2.zero; }
         public void WakeUp() => m_Sleeping = false;
-        public bool IsSleeping() => m_Sleeping;
-        public bool IsAwake() => !m_Sleeping;
 
         void IEngineComponent.OnActivate() => Physics2D.Add(Physics2D.s_Bodies, this);
         void IEngineComponent.OnDeactivate() => Physics2D.s_Bodies.Remove(this);
@@ -408,7 +404,6 @@ namespace UnityEngine
             get => (Vector2[])m_Points.Clone();
             set { if (value != null && value.Length >= 2) m_Points = (Vector2[])value.Clone(); }
         }
-        public int pointCount => m_Points.Length;
         public float edgeRadius { get => m_EdgeRadius; set => m_EdgeRadius = Math.Max(0, value); }
         public bool SetPoints(List<Vector2> list)
         {

@@ -11,8 +11,6 @@ namespace UnityEngine.SceneManagement
     {
         internal string m_Name;
         public string name => m_Name;
-        public int buildIndex => -1;
-        public bool isLoaded => m_Name != null;
         public bool IsValid() => m_Name != null;
     }
 
