@@ -15,7 +15,7 @@ public class MyUtils
     /// </summary>
     public static string Md5Sum(string strToEncrypt)
     {
-        byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(strToEncrypt ?? string.Empty));
+        byte[] hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(strToEncrypt ?? string.Empty));
         StringBuilder sb = new StringBuilder();
         foreach (byte b in hash)
         {

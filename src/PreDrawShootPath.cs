@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shows where a shot will fly: dots (the Dot prefab) laid along the flight under gravity, folded
-/// back at the side bounds as the ball wraps from one side to the other.
+/// back at the side bounds as the ball bounces off the walls.
 /// </summary>
 public class PreDrawShootPath : MonoBehaviour
 {

@@ -18,9 +18,9 @@ public class RemoteImage : MonoBehaviour
         {
             return;
         }
-        m_Url = url;
         if (gameObject.activeInHierarchy)
         {
+            m_Url = url;
             StartCoroutine(DownloadImage(url));
         }
     }

@@ -17,10 +17,6 @@ public class SplashEffect : MonoBehaviour
 
     void Awake()
     {
-        if (m_SprSplash == null)
-        {
-            m_SprSplash = gameObject.AddComponent<SpriteRenderer>();
-        }
         m_SprSplash.enabled = false;
     }
 

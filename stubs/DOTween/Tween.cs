@@ -276,7 +276,7 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the running tweens whose target is the given object; returns how many.</summary>
-        public static int Kill(object targetOrId, bool complete = false)
+        public static int Kill(object targetOrId)
         {
             return TweenManager.KillTarget(targetOrId);
         }

@@ -34,16 +34,6 @@ namespace Facebook.Unity
             get { return s_State.Value.initialized; }
         }
 
-        public static bool IsLoggedIn
-        {
-            get { return s_State.Value.token != null; }
-        }
-
-        internal static AccessToken CurrentToken
-        {
-            get { return s_State.Value.token; }
-        }
-
         /// <summary>Completes on the next frame: IsInitialized turns true, then onInitComplete runs.</summary>
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
@@ -58,7 +48,7 @@ namespace Facebook.Unity
 
         /// <summary>
         /// Answers on the next frame. With FB_TEST_USER_ID and FB_TEST_USER_NAME set the user is logged
-        /// in (AccessToken.CurrentAccessToken.UserId is the id); with either unset the login is cancelled.
+        /// in (the result's AccessToken.UserId is the id); with either unset the login is cancelled.
         /// </summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {

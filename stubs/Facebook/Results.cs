@@ -8,8 +8,6 @@ namespace Facebook.Unity
         /// <summary>Null unless the call failed.</summary>
         string Error { get; }
         bool Cancelled { get; }
-        /// <summary>The answer as JSON.</summary>
-        string RawResult { get; }
         IDictionary<string, object> ResultDictionary { get; }
     }
 
@@ -29,12 +27,6 @@ namespace Facebook.Unity
         {
             UserId = userId;
             TokenString = tokenString;
-        }
-
-        /// <summary>The logged-in user's token; null when logged out.</summary>
-        public static AccessToken CurrentAccessToken
-        {
-            get { return FB.CurrentToken; }
         }
 
         public string UserId { get; private set; }

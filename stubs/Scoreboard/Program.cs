@@ -46,7 +46,6 @@ namespace Scoreboard
             Map(app, "save_game_user", SaveGameUser);
             Map(app, "submit_score", SubmitScore);
             Map(app, "get_rank", GetRank);
-            Map(app, "get_my_competitor", GetCompetitor);
             Map(app, "get_my_competitor_with_step", GetCompetitor);
             Map(app, "save_user_data", SaveUserData);
             Map(app, "get_user_data", GetUserData);

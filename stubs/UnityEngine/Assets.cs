@@ -10,7 +10,7 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 }
 
     /// <summary>A picture: its size and raw bytes are kept; nothing is drawn.</summary>
     public class Texture2D : Texture
@@ -20,7 +20,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         public bool LoadImage(byte[] data) { if (data == null || data.Length == 0) return false; m_Data = data; return true; }
         public void ReadPixels(Rect source, int destX, int destY) { m_Data = new byte[(int)source.width * (int)source.height * 3]; }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) => ReadPixels(source, destX, destY);
         public void Apply() { }
         public byte[] EncodeToPNG() => m_Data;
     }
@@ -31,23 +30,19 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture != null ? texture.name : "" };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot);
         internal static Sprite Placeholder(string name) => new Sprite { name = name };
     }
 
     public class AudioClip : Object
     {
-        public float length => 0f;
         internal static AudioClip Placeholder(string name) => new AudioClip { name = name };
     }
 
     public class TextAsset : Object
     {
         private readonly string m_Text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { m_Text = text ?? ""; }
         public string text => m_Text;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(m_Text);
         public override string ToString() => m_Text;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Camera (orthographic, on the 1080 x 1920 screen) and Input (a mouse that the player or a test moves and presses).
+// Stand-in for the Unity engine's Camera (orthographic, on the 1080 x 1920 screen) and Input (a mouse that a test moves and presses).
 using System;
 using System.Collections.Generic;
 
@@ -49,7 +49,7 @@ namespace UnityEngine
         void IEngineComponent.OnDeactivate() => s_Active.Remove(this);
     }
 
-    /// <summary>The mouse, as set by the player or a test through SetMouse. GetMouseButtonDown/Up are true from
+    /// <summary>The mouse, as set by a test through SetMouse. GetMouseButtonDown/Up are true from
     /// the change until the end of the frame that EngineLoop.Step runs next (or is running).</summary>
     public static class Input
     {

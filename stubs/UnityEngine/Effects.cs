@@ -71,7 +71,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         private bool m_Playing;
-        public bool isPlaying => m_Playing;
 
         public void Play() => Play(true);
         public void Play(bool withChildren) => Each(withChildren, p => p.m_Playing = true);
@@ -89,7 +88,6 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         private string m_Playing;
-        public bool isPlaying => m_Playing != null;
         public bool Play(string animation) { m_Playing = animation; return true; }
         public void Stop() { m_Playing = null; }
     }
@@ -104,14 +102,6 @@ namespace UnityEngine
     /// <summary>Prints one line for each clip it plays.</summary>
     public class AudioSource : Behaviour
     {
-        [SerializeField] private AudioClip m_Clip;
-        [SerializeField] private float m_Volume = 1f;
-        [SerializeField] private bool m_Mute;
-        public AudioClip clip { get => m_Clip; set => m_Clip = value; }
-        public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
-        public bool mute { get => m_Mute; set => m_Mute = value; }
-
-        public void Play() { if (m_Clip != null) Print(m_Clip); }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
@@ -119,6 +109,6 @@ namespace UnityEngine
             Print(clip);
         }
 
-        private void Print(AudioClip clip) => Console.WriteLine("AudioSource: play " + clip.name + (m_Mute ? " (muted)" : ""));
+        private void Print(AudioClip clip) => Console.WriteLine("AudioSource: play " + clip.name);
     }
 }

@@ -22,7 +22,6 @@ namespace UnityEngine
     /// invokes, LateUpdate, end of frame, destroys, scene loads). Reset clears every object and the clock.</summary>
     public static class EngineLoop
     {
-        internal static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
         internal static bool s_CreatingAssets;
         private static float s_FixedAccumulator;
         private static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's scripts: MonoBehaviour, coroutines and the yield instructions.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -28,21 +27,10 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         private volatile bool m_IsDone;
-        private Action<AsyncOperation> m_Completed;
         public virtual bool isDone => m_IsDone;
         public float progress => isDone ? 1f : 0f;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (isDone) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         // Marks the operation done; call on the main thread.
-        internal void Complete()
-        {
-            m_IsDone = true;
-            var c = m_Completed; m_Completed = null;
-            c?.Invoke(this);
-        }
+        internal void Complete() { m_IsDone = true; }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -50,7 +38,6 @@ namespace UnityEngine
         internal readonly MonoBehaviour m_Owner;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal readonly string m_MethodName;
-        internal readonly IEnumerator m_Routine;
         internal object m_Wait;
         internal float m_WaitUntil;
         internal int m_ResumeFrame;
@@ -58,7 +45,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            m_Owner = owner; m_Routine = routine; m_MethodName = methodName;
+            m_Owner = owner; m_MethodName = methodName;
             m_Stack.Push(routine);
         }
     }
@@ -71,7 +58,6 @@ namespace UnityEngine
 
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
             MethodInfo m = EngineLoop.FindMethod(GetType(), methodName);
@@ -84,11 +70,6 @@ namespace UnityEngine
         {
             foreach (var c in m_Coroutines.ToArray()) if (c.m_MethodName == methodName) EngineLoop.StopCoroutine(c);
         }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in m_Coroutines.ToArray()) if (ReferenceEquals(c.m_Routine, routine)) EngineLoop.StopCoroutine(c);
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) EngineLoop.StopCoroutine(routine); }
         public void StopAllCoroutines() { foreach (var c in m_Coroutines.ToArray()) EngineLoop.StopCoroutine(c); }
 
         public void Invoke(string methodName, float time) => m_Invokes.Add(new EngineLoop.Invocation(methodName, Time.time + time, -1));

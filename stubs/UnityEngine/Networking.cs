@@ -167,11 +167,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The older web request: a GET, or a POST when given a form; a coroutine yielding it waits until it is done.</summary>
+    /// <summary>The older web request, a GET; a coroutine yielding it waits until it is done.</summary>
     public class WWW : CustomYieldInstruction, IDisposable
     {
         private readonly UnityWebRequest m_Request;
-        private Texture2D m_Texture;
 
         public WWW(string url)
         {
@@ -179,14 +178,6 @@ namespace UnityEngine
             m_Request.SendWebRequest();
         }
 
-        public WWW(string url, WWWForm form)
-        {
-            m_Request = UnityWebRequest.Post(url, form);
-            m_Request.SendWebRequest();
-        }
-
-        public string url => m_Request.url;
-        public bool isDone => m_Request.isDone;
         public override bool keepWaiting => !m_Request.isDone;
         /// <summary>Null on success; the failure, or "404 Not Found" for an HTTP error.</summary>
         public string error
@@ -199,21 +190,7 @@ namespace UnityEngine
                 return null;
             }
         }
-        public byte[] bytes => m_Request.isDone ? m_Request.downloadHandler.data : Array.Empty<byte>();
         public string text => m_Request.isDone ? m_Request.downloadHandler.text : "";
-        /// <summary>A picture holding the downloaded bytes (a blank placeholder: nothing is decoded or drawn).</summary>
-        public Texture2D texture
-        {
-            get
-            {
-                if (m_Texture == null)
-                {
-                    m_Texture = new Texture2D(2, 2) { name = url };
-                    m_Texture.LoadImage(bytes);
-                }
-                return m_Texture;
-            }
-        }
 
         public void Dispose() => m_Request.Dispose();
     }

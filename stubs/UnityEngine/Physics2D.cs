@@ -102,7 +102,7 @@ namespace UnityEngine
                     if (trigger ? kind == 0 : kind < 2) continue;
                     if (a.collider is EdgeCollider2D && b.collider is EdgeCollider2D) continue;
                     if (a.max.x < b.min.x || b.max.x < a.min.x || a.max.y < b.min.y || b.max.y < a.min.y) continue;
-                    if (!Overlap(a, b, out Vector2 point, out Vector2 normal)) continue;
+                    if (!Overlap(a, b, out Vector2 point)) continue;
 
                     var key = Key(a.collider, b.collider);
                     touching.Add(key);
@@ -113,7 +113,7 @@ namespace UnityEngine
                         phase = "Enter";
                     }
                     Shape sa = a, sb = b;
-                    messages.Add(() => Report(sa.collider, sa.body, sb.collider, sb.body, trigger, phase, point, normal, true));
+                    messages.Add(() => Report(sa.collider, sa.body, sb.collider, sb.body, trigger, phase, point, true));
                 }
             // Ends: a pair whose colliders both still take part but no longer touch; a pair with a collider gone
             // (destroyed, inactive, disabled, or on a body no longer simulated) is dropped without a message.
@@ -123,7 +123,7 @@ namespace UnityEngine
                 s_Contacts.Remove(pair.Key);
                 Contact c = pair.Value;
                 if (!present.Contains(c.a) || !present.Contains(c.b)) continue;
-                messages.Add(() => Report(c.a, c.a.attachedRigidbody, c.b, c.b.attachedRigidbody, c.trigger, "Exit", Vector2.zero, Vector2.zero, false));
+                messages.Add(() => Report(c.a, c.a.attachedRigidbody, c.b, c.b.attachedRigidbody, c.trigger, "Exit", Vector2.zero, false));
             }
             foreach (var m in messages) m();
         }
@@ -134,8 +134,7 @@ namespace UnityEngine
             return x < y ? (x, y) : (y, x);
         }
 
-        // normal points from b to a
-        private static void Report(Collider2D a, Rigidbody2D ba, Collider2D b, Rigidbody2D bb, bool trigger, string phase, Vector2 point, Vector2 normal, bool hasContact)
+        private static void Report(Collider2D a, Rigidbody2D ba, Collider2D b, Rigidbody2D bb, bool trigger, string phase, Vector2 point, bool hasContact)
         {
             if (!a || !b) return;
             if (trigger)
@@ -147,8 +146,8 @@ namespace UnityEngine
             else
             {
                 string name = "OnCollision" + phase + "2D";
-                Send(a, ba, name, new Collision2D(b, a, bb, ba, hasContact, point, normal));
-                if (a && b) Send(b, bb, name, new Collision2D(a, b, ba, bb, hasContact, point, -normal));
+                Send(a, ba, name, new Collision2D(b, a, bb, ba, hasContact, point));
+                if (a && b) Send(b, bb, name, new Collision2D(a, b, ba, bb, hasContact, point));
             }
         }
 
@@ -162,22 +161,21 @@ namespace UnityEngine
 
         // ---------- geometry ----------
 
-        private static bool Overlap(Shape a, Shape b, out Vector2 point, out Vector2 normal)
+        private static bool Overlap(Shape a, Shape b, out Vector2 point)
         {
             foreach (var p in a.pieces)
                 foreach (var q in b.pieces)
-                    if (Overlap(p, q, out point, out normal)) return true;
-            point = normal = Vector2.zero;
+                    if (Overlap(p, q, out point)) return true;
+            point = Vector2.zero;
             return false;
         }
 
-        /// <summary>Whether two grown convex pieces overlap; the contact point lies in the overlap, the normal points from q to p.</summary>
-        internal static bool Overlap(Piece p, Piece q, out Vector2 point, out Vector2 normal)
+        /// <summary>Whether two grown convex pieces overlap; the contact point lies in the overlap.</summary>
+        internal static bool Overlap(Piece p, Piece q, out Vector2 point)
         {
             Vector2 cp = Centroid(p.v), cq = Centroid(q.v);
-            if (CoresIntersect(p.v, q.v, out Vector2 axis))
+            if (CoresIntersect(p.v, q.v))
             {
-                normal = Vector2.Dot(cp - cq, axis) < 0 ? -axis : axis;
                 Vector2 sum = Vector2.zero; int n = 0;
                 foreach (var v in p.v) if (Inside(v, q.v)) { sum += v; n++; }
                 foreach (var v in q.v) if (Inside(v, p.v)) { sum += v; n++; }
@@ -189,8 +187,8 @@ namespace UnityEngine
             foreach (var v in p.v) { Vector2 c = ClosestOn(q.v, v); float d = (v - c).sqrMagnitude; if (d < best) { best = d; bp = v; bq = c; } }
             foreach (var v in q.v) { Vector2 c = ClosestOn(p.v, v); float d = (v - c).sqrMagnitude; if (d < best) { best = d; bp = c; bq = v; } }
             float dist = (float)Math.Sqrt(best);
-            if (dist > p.r + q.r) { point = normal = Vector2.zero; return false; }
-            normal = dist > 1e-6f ? (bp - bq) / dist : (cp - cq).normalized;
+            if (dist > p.r + q.r) { point = Vector2.zero; return false; }
+            Vector2 normal = dist > 1e-6f ? (bp - bq) / dist : (cp - cq).normalized;
             if (normal == Vector2.zero) normal = Vector2.up;
             point = ((bp - normal * p.r) + (bq + normal * q.r)) / 2;
             return true;
@@ -226,12 +224,10 @@ namespace UnityEngine
             foreach (var x in v) { float d = Vector2.Dot(x, axis); if (d < min) min = d; if (d > max) max = d; }
         }
 
-        // Separating axes between the cores; true with the axis of least overlap when none separates (a point core, a
-        // circle's centre, projects to one value: inside a polygon it overlaps each axis by 0).
-        private static bool CoresIntersect(Vector2[] p, Vector2[] q, out Vector2 best)
+        // Separating axes between the cores; true when none separates (a point core, a circle's centre, projects to
+        // one value: inside a polygon it overlaps each axis by 0).
+        private static bool CoresIntersect(Vector2[] p, Vector2[] q)
         {
-            best = Vector2.zero;
-            float least = float.MaxValue;
             bool any = false;
             foreach (var set in new[] { p, q })
                 foreach (var axis in Axes(set))
@@ -239,9 +235,7 @@ namespace UnityEngine
                     any = true;
                     Project(p, axis, out float pmin, out float pmax);
                     Project(q, axis, out float qmin, out float qmax);
-                    float overlap = Math.Min(pmax, qmax) - Math.Max(pmin, qmin);
-                    if (overlap < 0) return false;
-                    if (overlap < least) { least = overlap; best = axis; }
+                    if (Math.Min(pmax, qmax) < Math.Max(pmin, qmin)) return false;
                 }
             return any;
         }
@@ -319,12 +313,6 @@ namespace UnityEngine
             get => transform.position;
             set { Vector3 p = transform.position; transform.position = new Vector3(value.x, value.y, p.z); m_Sleeping = false; }
         }
-        /// <summary>The transform's angle about z, in degrees.</summary>
-        public float rotation
-        {
-            get => transform.eulerAngles.z;
-            set { Vector3 e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); }
-        }
 
         /// <summary>Moves the body to the position in the next fixed step.</summary>
         public void MovePosition(Vector2 position) { m_MoveTarget = position; m_HasMoveTarget = true; m_Sleeping = false; }
@@ -399,11 +387,6 @@ namespace UnityEngine
         private Vector2[] m_Points = { new Vector2(-0.5f, 0), new Vector2(0.5f, 0) };
         private float m_EdgeRadius;
 
-        public Vector2[] points
-        {
-            get => (Vector2[])m_Points.Clone();
-            set { if (value != null && value.Length >= 2) m_Points = (Vector2[])value.Clone(); }
-        }
         public float edgeRadius { get => m_EdgeRadius; set => m_EdgeRadius = Math.Max(0, value); }
         public bool SetPoints(List<Vector2> list)
         {
@@ -458,13 +441,8 @@ namespace UnityEngine
 
     public struct ContactPoint2D
     {
-        internal Vector2 m_Point, m_Normal;
-        internal Collider2D m_Collider, m_OtherCollider;
+        internal Vector2 m_Point;
         public Vector2 point => m_Point;
-        /// <summary>Points from the other collider towards this one.</summary>
-        public Vector2 normal => m_Normal;
-        public Collider2D collider => m_Collider;
-        public Collider2D otherCollider => m_OtherCollider;
     }
 
     /// <summary>What an object hears about a contact: 'collider' is the other one, 'otherCollider' its own.</summary>
@@ -472,13 +450,13 @@ namespace UnityEngine
     {
         private readonly ContactPoint2D[] m_Contacts;
 
-        internal Collision2D(Collider2D collider, Collider2D own, Rigidbody2D body, Rigidbody2D ownBody, bool hasContact, Vector2 point, Vector2 normal)
+        internal Collision2D(Collider2D collider, Collider2D own, Rigidbody2D body, Rigidbody2D ownBody, bool hasContact, Vector2 point)
         {
             this.collider = collider; otherCollider = own; rigidbody = body; otherRigidbody = ownBody;
             Vector2 v = body ? body.velocity : Vector2.zero, ov = ownBody ? ownBody.velocity : Vector2.zero;
             relativeVelocity = v - ov;
             m_Contacts = hasContact
-                ? new[] { new ContactPoint2D { m_Point = point, m_Normal = normal, m_Collider = collider, m_OtherCollider = own } }
+                ? new[] { new ContactPoint2D { m_Point = point } }
                 : Array.Empty<ContactPoint2D>();
         }
 
@@ -486,13 +464,8 @@ namespace UnityEngine
         public Collider2D otherCollider { get; }
         public Rigidbody2D rigidbody { get; }
         public Rigidbody2D otherRigidbody { get; }
-        public GameObject gameObject => collider ? collider.gameObject : null;
-        public Transform transform => collider ? collider.transform : null;
         /// <summary>The other body's velocity relative to this one's.</summary>
         public Vector2 relativeVelocity { get; }
-        /// <summary>One contact while touching; none in OnCollisionExit2D.</summary>
-        public int contactCount => m_Contacts.Length;
-        public ContactPoint2D[] contacts => (ContactPoint2D[])m_Contacts.Clone();
         public ContactPoint2D GetContact(int index) => m_Contacts[index];
     }
 }

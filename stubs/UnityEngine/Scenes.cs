@@ -5,23 +5,21 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         internal string m_Name;
         public string name => m_Name;
-        public bool IsValid() => m_Name != null;
     }
 
-    /// <summary>Scenes are not written: a load destroys the objects of the scene left (Single) and raises
+    /// <summary>Scenes are not written: a load destroys the objects of the scene left and raises
     /// sceneLoaded, on which the host builds the scene's root. A load takes effect at the end of the frame.</summary>
     public static class SceneManager
     {
         private static Scene s_Active;
-        private static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> s_Pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        private static readonly List<(string name, AsyncOperation op)> s_Pending = new List<(string, AsyncOperation)>();
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         static SceneManager()
         {
@@ -30,13 +28,11 @@ namespace UnityEngine.SceneManagement
         }
 
         public static Scene GetActiveScene() => s_Active;
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => s_Pending.Add((sceneName, mode, null));
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName) => s_Pending.Add((sceneName, null));
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             var op = new AsyncOperation();
-            s_Pending.Add((sceneName, mode, op));
+            s_Pending.Add((sceneName, op));
             return op;
         }
 
@@ -45,20 +41,15 @@ namespace UnityEngine.SceneManagement
             if (s_Pending.Count == 0) return;
             var list = s_Pending.ToArray();
             s_Pending.Clear();
-            foreach (var (name, mode, op) in list)
+            foreach (var (name, op) in list)
             {
-                Scene old = s_Active;
-                if (mode == LoadSceneMode.Single)
-                {
-                    EngineLoop.DestroySceneObjects();
-                    if (old.IsValid()) sceneUnloaded?.Invoke(old);
-                    s_Active = new Scene { m_Name = name };
-                }
+                EngineLoop.DestroySceneObjects();
+                s_Active = new Scene { m_Name = name };
                 Debug.Log("Scene loaded: " + name);
                 var handlers = sceneLoaded;
                 if (handlers != null)
                     foreach (UnityAction<Scene, LoadSceneMode> h in handlers.GetInvocationList())
-                        EngineLoop.Safe(() => h(new Scene { m_Name = name }, mode));
+                        EngineLoop.Safe(() => h(new Scene { m_Name = name }, LoadSceneMode.Single));
                 op?.Complete();
             }
         }
@@ -71,33 +62,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    [Serializable]
-    public abstract class UnityEventBase
-    {
-        public void RemoveAllListeners() => OnRemoveAll();
-        protected abstract void OnRemoveAll();
-    }
-
     /// <summary>Runtime listeners only (they are not serialized, so a copy starts with none).</summary>
     [Serializable]
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         [NonSerialized] private List<UnityAction> m_Calls = new List<UnityAction>();
         private List<UnityAction> Calls => m_Calls ??= new List<UnityAction>();
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.Remove(call);
-        protected override void OnRemoveAll() => Calls.Clear();
-        public void Invoke() { foreach (var c in Calls.ToArray()) EngineLoop.Safe(() => c()); }
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         [NonSerialized] private List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
         private List<UnityAction<T0>> Calls => m_Calls ??= new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Calls.Remove(call);
-        protected override void OnRemoveAll() => Calls.Clear();
         public void Invoke(T0 arg) { foreach (var c in Calls.ToArray()) EngineLoop.Safe(() => c(arg)); }
     }
 }

@@ -64,16 +64,14 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>value is kept within minValue..maxValue (0..1 by default); changing a bound clamps it again.</summary>
+    /// <summary>value is kept within 0..maxValue (1 by default); changing maxValue clamps it again.</summary>
     public class Slider : Selectable
     {
-        [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
         [SerializeField] private float m_Value;
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; this.value = m_Value; } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; this.value = m_Value; } }
-        public float value { get => m_Value; set => m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
+        public float value { get => m_Value; set => m_Value = Mathf.Clamp(value, 0f, m_MaxValue); }
     }
 
     /// <summary>Nothing scrolls by itself here, so there is no movement to stop.</summary>
