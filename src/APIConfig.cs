@@ -59,7 +59,7 @@ public class APIConfig : MonoBehaviour
 
     IEnumerator DoCheckInternetConnection(Action<bool> callback)
     {
-        WWW www = new WWW("http://google.com");
+        using WWW www = new WWW("http://google.com");
         yield return www;
         if (www.error != null)
         {
@@ -98,9 +98,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("OneSignal Submit Key Push Params: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_SUBMIT_KEY_PUSH, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_SUBMIT_KEY_PUSH, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -162,9 +162,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Get score: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_RANK, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_RANK, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -212,9 +212,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Login: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_LOGIN_FB, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_LOGIN_FB, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -282,9 +282,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Post score: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_POST_SCORE, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_POST_SCORE, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -325,9 +325,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Request Next Competitor: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_COMPETITOR_BY_STEP, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_COMPETITOR_BY_STEP, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -510,9 +510,9 @@ public class APIConfig : MonoBehaviour
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("User data get coin: " + requestParams);
         Debug.Log("URL: " + API_GET_USER_DATA);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_USER_DATA, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_USER_DATA, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             Debug.Log("User data Error While Sending: " + uwr.error);
             if (callback != null)
@@ -550,9 +550,9 @@ public class APIConfig : MonoBehaviour
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("User data set data: " + requestParams);
         Debug.Log("URL: " + API_SET_USER_DATA);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_SET_USER_DATA, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_SET_USER_DATA, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             Debug.Log("User data Error While Sending: " + uwr.error);
             if (callback != null)
@@ -587,9 +587,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Admob Get ad config: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_AD_CONFIG, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_AD_CONFIG, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             Debug.Log("Admob Error While Sending: " + uwr.error);
             if (callback != null)
@@ -624,9 +624,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Get base config: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_BASE_CONFIG, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_BASE_CONFIG, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             Debug.Log("Base config Error While Sending: " + uwr.error);
             if (callback != null)
@@ -662,9 +662,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Request Get List Tournament: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_GET_LIST_TOURNAMENT, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_GET_LIST_TOURNAMENT, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -722,9 +722,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Post score to tournament: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_ADD_TOURNAMENT_TRACK, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_ADD_TOURNAMENT_TRACK, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {
@@ -759,9 +759,9 @@ public class APIConfig : MonoBehaviour
 
         string requestParams = System.Text.Encoding.UTF8.GetString(form.data);
         Debug.Log("Request Get Tournament Detail: " + requestParams);
-        UnityWebRequest uwr = UnityWebRequest.Post(API_TOURNAMENT_DETAIL, form);
+        using UnityWebRequest uwr = UnityWebRequest.Post(API_TOURNAMENT_DETAIL, form);
         yield return uwr.SendWebRequest();
-        if (uwr.isNetworkError)
+        if (uwr.isNetworkError || uwr.isHttpError)
         {
             if (callback != null)
             {

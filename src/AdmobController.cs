@@ -16,6 +16,7 @@ public class AdmobController : MonoBehaviour
     public Hashtable listBanner = new Hashtable();// lưu lại list banner
     public Hashtable listInterstitial = new Hashtable();// lưu lại list interstitial
     public Hashtable listRewardedVideo = new Hashtable();// lưu lại list video
+    private bool m_RewardedVideoHandlersAdded;// the shared rewarded video gets its handlers once
 
     /// <summary>
     /// setup instance khi game start
@@ -84,9 +85,13 @@ public class AdmobController : MonoBehaviour
     {
 
         Debug.Log("Ads create video Admob: " + myAdType.adID + " - " + myAdType.adType);
-        // Every call returns the same shared object and adds another set of handlers, so creating
-        // the video twice fires each tracking call and m_OnVideoFinish twice per event.
+        // Every call returns the same shared object, so its handlers are added on the first call only.
         RewardBasedVideoAd rewardBasedVideo = RewardBasedVideoAd.Instance;
+        if (m_RewardedVideoHandlersAdded)
+        {
+            return rewardBasedVideo;
+        }
+        m_RewardedVideoHandlersAdded = true;
 
         // Called when an ad request has successfully loaded.
         rewardBasedVideo.OnAdLoaded += (sender, args) =>
@@ -114,11 +119,12 @@ public class AdmobController : MonoBehaviour
             string type = args.Type;
             double amount = args.Amount;
             Debug.Log("HandleRewardBasedVideoRewarded event received for " + amount.ToString() + " " + type);
-            // A rewarded view calls m_OnVideoFinish(true) here and the later close calls it again
-            // with false, so callers must ignore the second call once rewarded.
+            // A rewarded view calls m_OnVideoFinish(true) here and clears it, so the later close
+            // reports nothing more.
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(true);
+                m_OnVideoFinish = null;
             }
             MyAdsManager.getInstance().TrackAdsRewardedSuccess(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
         };
@@ -126,12 +132,13 @@ public class AdmobController : MonoBehaviour
         rewardBasedVideo.OnAdClosed += (sender, args) =>
         {
             Debug.Log("Admob HandleRewardBasedVideoClosed event received");
+            // Reported as a rewarded fail only on a close that no reward came before.
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(false);
+                m_OnVideoFinish = null;
+                MyAdsManager.getInstance().TrackAdsRewardedFail(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
             }
-            // Reported as a rewarded fail on every close, including closes that follow a reward.
-            MyAdsManager.getInstance().TrackAdsRewardedFail(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
         };
         // Called when the user returns from the app after an ad click.
         rewardBasedVideo.OnAdLeavingApplication += (sender, args) =>
@@ -199,11 +206,13 @@ public class AdmobController : MonoBehaviour
         // Called when the ad is closed.
         interstitial.OnAdClosed += (sender, args) =>
         {
-            // Only the callback stored at the time of closing runs; each ShowInterstitial call
-            // replaces it.
-            if (m_OnInterstitialFinish != null)
+            // Only the callback stored at the time of closing runs, once; each ShowInterstitial
+            // call replaces it.
+            System.Action onFinish = m_OnInterstitialFinish;
+            m_OnInterstitialFinish = null;
+            if (onFinish != null)
             {
-                m_OnInterstitialFinish();
+                onFinish();
             }
         };
         // Called when the user returns from the app after an ad click.
@@ -430,8 +439,8 @@ public class AdmobController : MonoBehaviour
         {
             return false;
         }
-        // Each call adds one more close handler on top of the one from CreateInterstitial, so
-        // after n shows a single close runs the callback n + 1 times.
+        // Each call adds one more close handler on top of the one from CreateInterstitial; the
+        // first to run clears the callback, so a close runs it once.
         interstitial.OnAdClosed += (sender, args) =>
         {
             if (m_OnInterstitialFinish != null)
@@ -440,9 +449,7 @@ public class AdmobController : MonoBehaviour
             }
         };
         interstitial.Show();        
-        // Returns false whether or not Show was called, so callers cannot use the result to tell
-        // if an ad appeared.
-        return false;
+        return true;
     }
     /// <summary>
     /// check can show rewarded video

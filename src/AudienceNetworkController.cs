@@ -176,9 +176,7 @@ public class AudienceNetworkController : MonoBehaviour
 
         AdView adView = (AdView)listBanner[myAdType.adID];
         if (adView == null) return false;
-        else AudienceNetworkController.ShowBanner(adView);
-        // Always false even when a banner was moved on screen.
-        return false;
+        else return AudienceNetworkController.ShowBanner(adView);
     }
     /// <summary>
     /// hide banner
@@ -290,11 +288,12 @@ public class AudienceNetworkController : MonoBehaviour
         rewardedVideoAd.RewardedVideoAdComplete = delegate ()
         {
             listRewardedVideoState[myAdType.adID] = false;
-            // After a completed view the close callback below also calls m_OnVideoFinish(false)
-            // and reports a rewarded fail, so callers must keep the first result.
+            // A completed view calls m_OnVideoFinish(true) and clears it, so the close below
+            // reports nothing more.
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(true);
+                m_OnVideoFinish = null;
             }
             MyAdsManager.getInstance().TrackAdsRewardedSuccess(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
         };
@@ -305,6 +304,7 @@ public class AudienceNetworkController : MonoBehaviour
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(false);
+                m_OnVideoFinish = null;
             }
         };
 
@@ -321,6 +321,7 @@ public class AudienceNetworkController : MonoBehaviour
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(false);
+                m_OnVideoFinish = null;
             }
             MyAdsManager.getInstance().TrackAdsLoadFail(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
         };
@@ -329,11 +330,13 @@ public class AudienceNetworkController : MonoBehaviour
         rewardedVideoAd.rewardedVideoAdDidClose = delegate ()
         {
             listRewardedVideoState[myAdType.adID] = false;
+            // Reported as a rewarded fail only on a close that no reward came before.
             if (m_OnVideoFinish != null)
             {
                 m_OnVideoFinish(false);
+                m_OnVideoFinish = null;
+                MyAdsManager.getInstance().TrackAdsRewardedFail(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
             }
-            MyAdsManager.getInstance().TrackAdsRewardedFail(myAdType, MyAdsManager.AdPlacement.RewaredVideo);
         };
 
         // Called whenever the video is clicked.
@@ -394,9 +397,7 @@ public class AudienceNetworkController : MonoBehaviour
             }
             return false;
         }
-        interstitial.Show();
-        // Always false, even after Show.
-        return false;
+        return interstitial.Show();
     }
     ///// <summary>
     ///// check can show rewarded video

@@ -90,21 +90,23 @@ public class GameTracking : MonoBehaviour
 
     public void CountGameOverPersession()
     {        
-        CountRetry(ApplicationConfig.getInstance().m_GameMode);
+        CountGameOverPersession(ApplicationConfig.getInstance().m_GameMode);
     }
 
     public void CountGameOverPersession(int game_mode)
     {
-        if (retry_count.ContainsKey(game_mode))
+        if (game_over_per_session.ContainsKey(game_mode))
         {
-            int c = (int)retry_count[game_mode];
+            int c = (int)game_over_per_session[game_mode];
             c++;
-            retry_count[game_mode] = c;
+            game_over_per_session[game_mode] = c;
         }
         else
         {
-            retry_count[game_mode] = 1;
+            game_over_per_session[game_mode] = 1;
         }
+
+        total_game_over_per_sesssion ++;
     }
 
     public int GetCountGameOverPersession()
@@ -114,14 +116,14 @@ public class GameTracking : MonoBehaviour
 
     public int GetCountGameOverPersession(int game_mode)
     {
-        if (retry_count.ContainsKey(game_mode))
+        if (game_over_per_session.ContainsKey(game_mode))
         {
-            int c = (int)retry_count[game_mode];
+            int c = (int)game_over_per_session[game_mode];
             return c;
         }
         else
         {
-            retry_count[game_mode] = 0;
+            game_over_per_session[game_mode] = 0;
             return 0;
         }
     }

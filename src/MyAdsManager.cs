@@ -173,12 +173,15 @@ public class MyAdsManager : MonoBehaviour
                     JSONNode node = JSON.Parse(json);
                     // Only the nested config string is persisted, and it is hashed as it is now.
                     // OnLoadConfigFinish later re-hashes the file to detect a write that did not
-                    // complete or was changed.
+                    // complete or was changed. An answer without it keeps the cached config.
                     string config = node["data"]["config"].Value;
                     string md5 = MyUtils.Md5Sum(config);
 
-                    MyUtils.SaveStringToFile(config, "ad_config");
-                    MyUtils.SaveStringToFile(md5, "ad_config_md5");
+                    if (config != string.Empty)
+                    {
+                        MyUtils.SaveStringToFile(config, "ad_config");
+                        MyUtils.SaveStringToFile(md5, "ad_config_md5");
+                    }
                     OnLoadConfigFinish();
                 }
                 catch (Exception ex)
@@ -706,9 +709,9 @@ public class MyAdsManager : MonoBehaviour
         }
         else
         {
-            // m_OnRewardResult is never called on this path, so the caller gets no result when no
-            // video is ready.
+            // With no video ready the caller is told false at once.
             CheckReloadRewardVideo();
+            OnRewardSuccess(false);
         }
     }
 

@@ -140,6 +140,37 @@ public class LaunchTests : GameTest
         }
         Assert.Equal(new[] { 4 }, shown);
         Assert.Contains("Admob show interstitial: high", console.ToString().Replace("\r", ""));
+
+        // a shown interstitial says so, and its close runs the callback once
+        int closes = 0;
+        Assert.True(AdmobController.getInstance().ShowInterstitial(ads.listInterstitial[0], () => closes++));
+        EngineLoop.Run(0.2f);
+        Assert.Equal(1, closes);
+    }
+
+    [Fact]
+    public void RewardedVideoRewardsOnceOnEachNetworkAndNoVideoAnswersFalse()
+    {
+        StringWriter console = CaptureConsole();
+        MyAdsManager ads = MyAdsManager.getInstance();
+        var results = new List<bool>();
+        ads.ShowRewardVideo(results.Add);
+        Assert.Equal(new[] { false }, results);
+
+        string config = "{\"reward_video\":[{\"adtype\":0,\"weight\":0.9,\"id\":\"admob-video\"},{\"adtype\":1,\"weight\":0.5,\"id\":\"fan-video\"}]}";
+        MyUtils.SaveStringToFile(config, "ad_config");
+        MyUtils.SaveStringToFile(MyUtils.Md5Sum(config), "ad_config_md5");
+        ads.OnLoadConfigFinish();
+        ads.OnLoadConfigFinish(); // the config read again creates the shared Admob video again
+        ads.CheckReloadRewardVideo();
+        EngineLoop.Run(0.2f);
+        ads.ShowRewardVideo(results.Add); // Admob, the heavier
+        EngineLoop.Run(0.2f);
+        ads.ShowRewardVideo(results.Add); // then Audience Network
+        EngineLoop.Run(0.2f);
+        Assert.Equal(new[] { false, true, true }, results);
+        Assert.Equal(3, console.ToString().Split("ads_reward_success_").Length);
+        Assert.DoesNotContain("ads_reward_fail", console.ToString());
     }
 
     [Fact]
@@ -153,6 +184,11 @@ public class LaunchTests : GameTest
         Assert.Contains("Home_ClickRank", text);
         Assert.Matches("PopupSkin_Show.*skin_name.*fire", text);
         Assert.Matches("current_coin.*25", text);
+
+        // a game over is counted as one, not as a retry
+        GameTracking.getInstance().CountGameOverPersession();
+        Assert.Equal(1, GameTracking.getInstance().GetCountGameOverPersession());
+        Assert.Equal(0, GameTracking.getInstance().GetRetryCount());
     }
 
     [Theory]
