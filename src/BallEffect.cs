@@ -23,6 +23,8 @@ public class BallEffect : MonoBehaviour {
     public int max_number_line = 5;
     public List<LightningBoltScript> m_ListBolt = new List<LightningBoltScript>();
     public GameObject m_Ground;
+    // The trails that ResetTrail switched off, which ResumeTrail switches back on.
+    private List<TrailRenderer> m_ResetTrails = new List<TrailRenderer>();
 
     #region Methods
     void Start() {
@@ -110,6 +112,7 @@ public class BallEffect : MonoBehaviour {
         // Stopping any tier cancels a pending trail resume, so a stopped tier's trails are not
         // switched back on.
         CancelInvoke("ResumeTrail");
+        m_ResetTrails.Clear();
         ParticleSystem[] partilces = combo.GetComponentsInChildren<ParticleSystem>();
         foreach (ParticleSystem particle in partilces) {
             particle.Stop();
@@ -124,21 +127,22 @@ public class BallEffect : MonoBehaviour {
         TrailRenderer[] trails = this.GetComponentsInChildren<TrailRenderer>();
         if (trails.Length <= 0) return;
         foreach (TrailRenderer trail in trails) {
-            // A disabled trail ends the loop, and then no resume is scheduled.
-            if (!trail.enabled) return;
+            // A disabled trail (a stopped tier's) is skipped and stays off.
+            if (!trail.enabled) continue;
             trail.enabled = false;
             trail.Clear();
+            m_ResetTrails.Add(trail);
         }
         // Trails come back after 0.1 s so the frame of the teleport draws no line.
         Invoke("ResumeTrail", 0.1f);
     }
 
     private void ResumeTrail() {
-        TrailRenderer[] trails = GetComponentsInChildren<TrailRenderer>();
-        foreach (TrailRenderer trail in trails) {
+        foreach (TrailRenderer trail in m_ResetTrails) {
             trail.enabled = true;
             trail.Clear();
         }
+        m_ResetTrails.Clear();
     }
 
     public void StartJumpEffect() {
@@ -167,10 +171,10 @@ public class BallEffect : MonoBehaviour {
         if (m_BoltJump == null) return;
 		// The jump bolt shows only from combo 2 upward.
 		if(m_ComboCount <= 1) return;
-        // Stopping by name does not match a coroutine started from an IEnumerator, so an earlier
-        // run can still switch manual mode back on early.
+        // Started by name, so stopping by name ends an earlier run before it switches manual mode
+        // back on early.
         StopCoroutine("DoStartBoltJumpEffect");
-        StartCoroutine(DoStartBoltJumpEffect(time));
+        StartCoroutine("DoStartBoltJumpEffect", time);
     }
 
     public IEnumerator DoStartBoltJumpEffect(float time) {

@@ -424,8 +424,8 @@ public class BasketDunkShoot : MonoBehaviour
 
 		if (Input.GetMouseButton (0)) {
 
-			// Aiming starts only when the press is within 2 units of the hoop centre.
-			if (GetDeltaPosMouse ().magnitude <= 2f)
+			// Aiming starts once, only when the press is within 2 units of the hoop centre.
+			if (!isDragging && GetDeltaPosMouse ().magnitude <= 2f)
 			{
 				isDragging = true;
 				OnStartAiming ();

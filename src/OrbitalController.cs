@@ -28,7 +28,7 @@ public class OrbitalController : MonoBehaviour
     {
         Vector2 vector2A = new Vector2(this.transform.localPosition.x, this.transform.localPosition.y);
         Vector2 vector2B = new Vector2(1, 0);
-        currentAngle = Vector2.SignedAngle(vector2A, vector2B);;
+        currentAngle = Vector2.SignedAngle(vector2B, vector2A);;
         StartMove();
     }
 
@@ -132,7 +132,8 @@ public class OrbitalController : MonoBehaviour
 
         Vector2 vector2A = new Vector2(this.transform.localPosition.x, this.transform.localPosition.y);
         Vector2 vector2B = new Vector2(1, 0);
-        currentAngle = Vector2.SignedAngle(vector2A, vector2B);
+        // Counter-clockwise from +x, as GetPositionByAngle reads it.
+        currentAngle = Vector2.SignedAngle(vector2B, vector2A);
     }
 
     /// <summary>

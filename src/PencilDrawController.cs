@@ -46,6 +46,9 @@ public class PencilDrawController : MonoBehaviour
         //thay đổi góc
         float da = speedAngle * deltaLength;
         float angle = transform.rotation.eulerAngles.z;
+        // eulerAngles reads 0 to 360, so the angle is taken within half a turn of the origin,
+        // e.g. -10 reads back as 350 and is -10 again here.
+        angle = originAngle + Mathf.Repeat(angle - originAngle + 180, 360) - 180;
         
         if (isGrowAngle)
         {

@@ -142,6 +142,7 @@ public class SceneModeDrop : MyScene {
 		UpdateScore (0);
 		m_CanPlay = true;
 		NextHangingBall ();
+		NextBasketBoard ();
 	}
 
     /// <summary>

@@ -302,7 +302,7 @@ public class SceneModeDunkLine : MyScene
 
     public void ChangeCurrentBasket()
     {
-        Destroy(m_CurrentBasket);
+        Destroy(m_CurrentBasket.gameObject);
         m_CurrentBasket = m_TargetBasket;
         m_CurrentBasket.SetCurrentBasket(true);
         m_CurrentBasket.name = "BasketBoard_Current";
@@ -378,6 +378,8 @@ public class SceneModeDunkLine : MyScene
         transform.position = new Vector3(0, m_TargetPosY - 10f);
 
         m_BoundLeft.transform.position = new Vector3(m_BoundLeft.transform.position.x, m_TargetPosY, 0);
+        m_BoundRight.transform.position = new Vector3(m_BoundRight.transform.position.x, m_TargetPosY, 0);
+        m_BounceLeft.transform.position = new Vector3(m_BounceLeft.transform.position.x, m_TargetPosY, 0);
         m_BouceRight.transform.position = new Vector3(m_BouceRight.transform.position.x, m_TargetPosY, 0);
 
         // The new hoop sits mBasketPosX in from the screen edge on the current side, one
@@ -630,6 +632,7 @@ public class SceneModeDunkLine : MyScene
         mSprGuide.gameObject.SetActive(false);
         Sequence _seq = DOTween.Sequence();
         _seq.SetLoops(-1);
+        _seq.SetLink(mSprGuide);
         _seq.AppendInterval(1f);
         _seq.AppendCallback(() =>
         {

@@ -347,9 +347,7 @@ public class SceneModeDunkLineEndless : MyScene
 
     public void ChangeCurrentBasket()
     {
-        // This passes the component, not its GameObject, so only the BasketDunkLine script is
-        // destroyed and the old basket object stays in the scene.
-        Destroy(m_CurrentBasket);
+        Destroy(m_CurrentBasket.gameObject);
         m_CurrentBasket = m_TargetBasket;
         m_CurrentBasket.SetCurrentBasket(true);
         m_CurrentBasket.name = "BasketBoard_Current";
@@ -444,6 +442,14 @@ public class SceneModeDunkLineEndless : MyScene
         transform.position = new Vector3(0f, m_TargetPosY - 10f, 0f);
         m_BoundLeft.transform.position = new Vector3(
             m_BoundLeft.transform.position.x,
+            m_TargetPosY,
+            0f);
+        m_BoundRight.transform.position = new Vector3(
+            m_BoundRight.transform.position.x,
+            m_TargetPosY,
+            0f);
+        m_BounceLeft.transform.position = new Vector3(
+            m_BounceLeft.transform.position.x,
             m_TargetPosY,
             0f);
         m_BouceRight.transform.position = new Vector3(
@@ -743,7 +749,7 @@ public class SceneModeDunkLineEndless : MyScene
 
     /// <summary>
     /// The guide loops forever: it appears, slides from the current basket down and to the left,
-    /// fades, then hides. It is destroyed on the first draw.
+    /// fades, then hides. It is destroyed on the first draw, which kills the linked sequence.
     /// </summary>
     private void ShowGuide()
     {
@@ -760,6 +766,7 @@ public class SceneModeDunkLineEndless : MyScene
 
         Sequence s = DOTween.Sequence();
         s.SetLoops(-1);
+        s.SetLink(mSprGuide);
         s.AppendInterval(1f);
         s.AppendCallback(() => { mSprGuide.gameObject.SetActive(true); });
         s.AppendInterval(0.2f);

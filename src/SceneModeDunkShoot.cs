@@ -213,7 +213,8 @@ public class SceneModeDunkShoot : MyScene {
 		m_Score = 0;
 		m_PerfectCount = 0;
 		m_Direct = BallController.MOVE_RIGHT;
-		m_CanPlay = true;
+		// Play opens from the caller: Start's short delay, or RestartGame.
+		m_CanPlay = false;
 		m_Time = GameConfig.TIME_FOR_JUMP;
 		UpdateScore(0);
 		m_MainGameUI.m_LifeCount = ApplicationConfig.getInstance().CF_NUMBER_LIFE_SHOOT;
@@ -367,6 +368,8 @@ public class SceneModeDunkShoot : MyScene {
 		m_ColliderCheckGameOver.offset = new Vector2 (m_ColliderCheckGameOver.offset.x, m_CurrentBasket.transform.position.y - 4.5f);
 			
 		m_BoundLeft.transform.position = new Vector3(m_BoundLeft.transform.position.x,m_TargetPosY,0);
+		m_BoundRight.transform.position = new Vector3(m_BoundRight.transform.position.x,m_TargetPosY,0);
+		m_BounceLeft.transform.position = new Vector3(m_BounceLeft.transform.position.x,m_TargetPosY,0);
 		m_BouceRight.transform.position = new Vector3(m_BouceRight.transform.position.x,m_TargetPosY,0);
 		// m_Direct is +1 or -1 here, which puts the basket on the side the ball is moving toward.
 		// Example: m_Dunk_PosX 4, posHight 1.5, direction left gives x = -2.5.
@@ -607,8 +610,9 @@ public class SceneModeDunkShoot : MyScene {
 		mSprGuide.gameObject.SetActive(false);
 		Sequence mySequence = DOTween.Sequence();
 		// A loop count of -1 repeats the guide animation until HideGuide destroys the sprite on
-		// the first aim.
+		// the first aim, which kills the linked sequence.
 		mySequence.SetLoops(-1);
+		mySequence.SetLink(mSprGuide);
 
 		mySequence.AppendInterval(1.0f);
 		mySequence.AppendCallback(() => {

@@ -107,7 +107,8 @@ public class SceneModeJump : MyScene
         m_Score = 0;
         m_PerfectCount = 0;
         m_Direct = BallController.MOVE_RIGHT;
-        m_CanPlay = true;
+        // Play opens from the caller: Start's short delay, or RestartGame.
+        m_CanPlay = false;
 
         m_Time = GameConfig.TIME_FOR_JUMP;
         UpdateScore(0);

@@ -247,6 +247,19 @@ public class PlayJumpDropTests : PlayScene
     }
 
     [Fact]
+    public void DropRestartAfterGameOverBringsANewHoop()
+    {
+        GameConfig.CountSession();
+        GameConfig.CountSession(); // no free retry
+        SceneModeDrop drop = PlayDrop();
+        DunkManager hoop = drop.m_CurrentDunk;
+        drop.CheckGameOver(); // the game over hides the hoop
+        drop.RestartGame();
+        RunUntil(() => !hoop);
+        Assert.True(drop.m_CurrentDunk);
+    }
+
+    [Fact]
     public void DropTutorialHoldsEachBallAtTheTurnOverTheHoopUntilTheTapThenEndsAfterThreeDunks()
     {
         ApplicationConfig.getInstance().m_IsTutorial = true;

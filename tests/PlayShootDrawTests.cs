@@ -55,12 +55,24 @@ public class PlayShootDrawTests : PlayScene
         BasketDunkShoot target = scene.m_TargetBasket;
         Vector3 hoop = CatchBall(scene);
         Assert.True(hoop.x > 0 && hoop.y >= 9); // the other side, 6 to 8 higher
+        Assert.Equal(hoop.y, scene.m_BounceLeft.transform.position.y); // the bounce detectors rise with it
 
         Shoot(scene, hoop, 1.1f);
         RunUntil(() => scene.m_MainGameUI.m_LbScore.text != "");
 
         Assert.Equal("3", scene.m_MainGameUI.m_LbScore.text); // 1, +2 for no edge
         Assert.Same(target, scene.m_CurrentBasket);
+    }
+
+    [Fact]
+    public void OrbitingPlanetGoesOnFromWhereItStands()
+    {
+        var ring = Object.Instantiate(Resources.Load<OrbitanController>("Prefabs/GamePlay/DunkShoot/OrbitanController/O_Two"));
+        ring.GetComponentInChildren<OrbitalSystem>().mStartAngle = 90; // the first planet above the centre
+        EngineLoop.Step();
+        EngineLoop.Step();
+        Vector3 planet = ring.transform.Find("System/Planet1").localPosition;
+        Assert.True(planet.y > 1.7f && planet.x < 0); // a little on, counter-clockwise
     }
 
     /// <summary>The draw scene, its current hoop 2 in from the right edge; drawing opens after 0.05 s.</summary>
@@ -95,6 +107,8 @@ public class PlayShootDrawTests : PlayScene
         BasketDunkLine target = scene.m_TargetBasket;
 
         // 200 pixels of the 1920 high view of 21.3 units: 2.2 of the 10 units of ink, away from the ball
+        Assert.Equal(new[] { scene.m_TargetPosY, scene.m_TargetPosY }, // bounds and bounce detectors follow the next hoop down
+            new[] { scene.m_BounceLeft.transform.position.y, scene.m_BoundRight.transform.position.y });
         Draw(new Vector3(200, 600, 0), new Vector3(200, 700, 0), new Vector3(200, 800, 0));
         Assert.Equal("77%", scene.mLbInkPercent.text);
         RunUntil(() => scene.m_MainGameUI.m_LbScore.text != "");

@@ -19,6 +19,7 @@ namespace DG.Tweening
     public abstract class Tween
     {
         internal UnityEngine.Object target;
+        internal GameObject link;
         internal float duration;
         internal float delay;
         internal int loops = 1;
@@ -42,7 +43,7 @@ namespace DG.Tweening
 
         internal virtual bool TargetGone()
         {
-            return !ReferenceEquals(target, null) && target == null;
+            return !ReferenceEquals(target, null) && target == null || !ReferenceEquals(link, null) && link == null;
         }
 
         internal void EnsureStarted()
@@ -309,6 +310,16 @@ namespace DG.Tweening
             if (t != null && !t.started)
             {
                 t.loops = loops == 0 ? 1 : loops;
+            }
+            return t;
+        }
+
+        /// <summary>Kills the tween once the linked object is destroyed.</summary>
+        public static T SetLink<T>(this T t, GameObject gameObject) where T : Tween
+        {
+            if (t != null)
+            {
+                t.link = gameObject;
             }
             return t;
         }
