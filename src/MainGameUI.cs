@@ -171,6 +171,8 @@ public class MainGameUI : MonoBehaviour
 		m_Reward = 0;
 		m_CountReward = 0;
         m_ListDefeatedCompetitor = new List<string>();
+        // The best before this run: a beaten rival saves a higher one during play.
+        m_OldBestScore = GameConfig.GetBestScoreCurrentMode();
     }
 
     void OnLoginFBSuccess(FBUserInfo fbUserInfo)
@@ -280,6 +282,9 @@ public class MainGameUI : MonoBehaviour
         else 
         {
             MyPopup.getInstance().ShowPopupLoading("Can not load video", true, 2f);
+            // No video plays, so no revive is pending: the countdown goes on and a later x2 video
+            // pays the reward.
+            m_WaitForSaveLife = false;
         }
     }
 
@@ -659,15 +664,15 @@ public class MainGameUI : MonoBehaviour
         m_LbGameOverGuide.gameObject.SetActive(false);
 		m_LayoutBtns.gameObject.SetActive(false);
 
-        // Read the old best before SaveBestScore overwrites it. The label and the "NEW RECORD"
-        // switch in StartCountScoreEffect compare against this value.
-        m_OldBestScore = GameConfig.GetBestScore(ApplicationConfig.getInstance().m_GameMode);
+        // m_OldBestScore is the best read as the run started, before a beaten rival could save part
+        // of this run's score. The label and the "NEW RECORD" switch in StartCountScoreEffect
+        // compare against this value.
         m_LbScoreGameOverBest.text = "BEST " + m_OldBestScore;
 
-        // SaveBestScore returns true only when this run beat the stored best. Either branch ends
-        // with the score posted: through PostScore here, or through OnLoginFBSuccess after a
-        // login.
-        if (GameConfig.SaveBestScore(m_Score, ApplicationConfig.getInstance().m_GameMode))
+        // A run that beat the best it started from is a new record. Either branch ends with the
+        // score posted: through PostScore here, or through OnLoginFBSuccess after a login.
+        GameConfig.SaveBestScore(m_Score, ApplicationConfig.getInstance().m_GameMode);
+        if (m_Score > m_OldBestScore)
         {
             // UnityEngine.Random.Range with int arguments excludes the upper bound, so Range(1, 2)
             // always returns 1 and this last term is always true. Whether the login prompt appears
@@ -1055,7 +1060,8 @@ public class MainGameUI : MonoBehaviour
         }
 
         StopCoroutine("StartCountTimerSaveLife");
-        // The countdown coroutine ends at its next m_WaitForSaveLife check once this flag is set.
+        // The countdown coroutine ends at its next m_WaitForSaveLife check while this flag is set;
+        // ShowRewardVideo clears it again when no video is ready.
         m_WaitForSaveLife = true;
         ShowRewardVideo();
     }

@@ -213,14 +213,14 @@ public class MyPopup : MonoBehaviour
 
     /// <summary>
     /// Only the center button closes the popup itself; left and right leave closing to their
-    /// callbacks.
+    /// callbacks. It closes before its callback runs, so a popup the callback shows stays.
     /// </summary>
     public void OnClickCenter()
 	{
         SoundManager.getInstance().PlaySound(SoundConfig.sfx_click);
+        HidePopup();
         if (m_OnClickBtnCenter != null)
             m_OnClickBtnCenter();
-        HidePopup();
 	}
 
 	public void OnClickRight()
@@ -238,12 +238,13 @@ public class MyPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Cancels every pending Invoke on this object, including a queued hide, so a popup shown right
-    /// after a hide is not torn down.
+    /// Cancels every pending Invoke on this object, including a queued hide, and the end of an
+    /// earlier fake progress, so a popup shown right after is not torn down.
     /// </summary>
     private void AnimShow()
     {
         CancelInvoke();
+        StopAllCoroutines();
         m_PopupBG.gameObject.SetActive(true);
         // Sets alpha to zero at once, then fades to about 0.78 (200 of 255) over half a second.
         iTween.FadeTo(m_PopupBG.gameObject, 0f, 0f);

@@ -14,6 +14,7 @@ public class PopupSkinOffer : MonoBehaviour
     public Text m_LbPriceCoin;
     public BallSkin m_SkinOffer = null;
     public Action m_OnRedirect = null; // Hàm gọi lại khi người chơi hoàn thành tương tác popup
+    private Action<FBUserInfo> m_OnLoginSuccess = null; // the login of this offer's unlock prompt
 
     // --------------------------------------------------
     private static PopupSkinOffer instance;
@@ -121,6 +122,8 @@ public class PopupSkinOffer : MonoBehaviour
     {
         m_LayoutBG.gameObject.SetActive(false);
         m_PopupBG.gameObject.SetActive(false);
+        if (m_OnLoginSuccess != null)
+            MyFacebookUtil.getInstance().OnLoginSuccess -= m_OnLoginSuccess;
     }
 
     public void OnClickClose()
@@ -210,8 +213,10 @@ public class PopupSkinOffer : MonoBehaviour
                     // Bắt sự kiện login
                     MyFirebase.getInstance().TrackEvent(MyFirebase.Event.EVENT_POPUP_SKIN_CLICK_LOGIN, MyFirebase.EventParam.PARAM_SKIN_NAME, m_SkinOffer.m_SkinName);
 
-                    MyFacebookUtil.getInstance().OnLoginSuccess += (FBUserInfo user) =>
+                    MyFacebookUtil.getInstance().OnLoginSuccess -= m_OnLoginSuccess;
+                    m_OnLoginSuccess = (FBUserInfo user) =>
                     {
+                        MyFacebookUtil.getInstance().OnLoginSuccess -= m_OnLoginSuccess; // runs once
                         MyPopup.getInstance().ShowPopupLoading("Waiting...", false, 2.0f);
                         if (BallSkinManager.IsUnlockSkin(m_SkinOffer.m_SkinName))
                         {
@@ -235,6 +240,7 @@ public class PopupSkinOffer : MonoBehaviour
                             MyPopup.getInstance().HidePopup();
                         }
                     };
+                    MyFacebookUtil.getInstance().OnLoginSuccess += m_OnLoginSuccess;
                     MyPopup.getInstance().ShowPopupLoading("Waiting...", false, 2.0f);
                     MyFacebookUtil.getInstance().DoLoginFB();
                 });

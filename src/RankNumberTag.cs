@@ -39,8 +39,8 @@ public class RankNumberTag : MonoBehaviour
         if (m_ImgBrown != null)
         {
             // Ranks 1 to 3 show a cup loaded as "Prefabs/UI/cup1" to "cup3"; a missing sprite
-            // keeps the previous one.
-            if(m_Rank<=3)
+            // keeps the previous one. Zero or below (unranked) shows none.
+            if(m_Rank >= 1 && m_Rank <= 3)
             {
                 m_ImgBrown.gameObject.SetActive(true);
                 Sprite sp = Resources.Load<Sprite>("Prefabs/UI/cup" + m_Rank);
@@ -82,10 +82,11 @@ public class RankNumberTag : MonoBehaviour
     }
 	
     /// <summary>
-    /// Keeps the editor preview in step when the rank or colours are edited.
+    /// Keeps the editor preview in step when the rank or colours are edited, once the label is set.
     /// </summary>
     private void OnValidate()
     {
-        UpdateRank(m_Rank);
+        if (m_LbRank != null)
+            UpdateRank(m_Rank);
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +26,8 @@ public class SceneSkin : MyScene, IOnSkinChoose
     public Button m_BtnUnlockCoin, m_BtnUnlockAd, m_BtnSelect, m_BtnTryAds;
     public Text m_LbCountAdsView, m_LbPriceUnlock;
 
+    private Action<FBUserInfo> m_OnLoginSuccess;
+
     void Start()
     {
         base.Start();
@@ -43,7 +46,7 @@ public class SceneSkin : MyScene, IOnSkinChoose
         //chon default
         OnSkinChoose(m_CurrentSkinChoose);
 
-        MyFacebookUtil.getInstance().OnLoginSuccess += (FBUserInfo obj) => {
+        m_OnLoginSuccess = (FBUserInfo obj) => {
             MyPopup.getInstance().ShowPopupLoading("Loading...", false, 2.0f);
             APIConfig.getInstance().RequestGetUserSkin((RequestResult res) =>
             {
@@ -52,8 +55,14 @@ public class SceneSkin : MyScene, IOnSkinChoose
                 MyPopup.getInstance().HidePopup();
             });
         };
+        MyFacebookUtil.getInstance().OnLoginSuccess += m_OnLoginSuccess;
 
         MyFirebase.getInstance().TrackEvent(MyFirebase.Event.EVENT_SCENE_SKIN_SHOW, string.Empty, 1f);
+    }
+
+    void OnDestroy()
+    {
+        MyFacebookUtil.getInstance().OnLoginSuccess -= m_OnLoginSuccess;
     }
 
     private void SetupScreenAndCamera()
@@ -262,7 +271,16 @@ public class SceneSkin : MyScene, IOnSkinChoose
             {
                 if (rewarded)
                 {
-                    OnWatchVideoSuccess();
+                    // Each watched video counts toward the skin's price in ads; the last one unlocks it.
+                    MyPopup.getInstance().HidePopup();
+                    if (BallSkinManager.CountAdsUnlockSkin(m_CurrentSkinChoose.m_BallSkin.m_SkinName) >= m_CurrentSkinChoose.m_BallSkin.m_PriceAds)
+                    {
+                        OnUnlockSuccess();
+                    }
+                    else
+                    {
+                        OnSkinChoose(m_CurrentSkinChoose);
+                    }
                 }
                 else
                 {

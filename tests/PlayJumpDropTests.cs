@@ -191,6 +191,10 @@ public class PlayJumpDropTests : PlayScene
         MyFacebookUtil.getInstance().DoLoginFB(); // a login posts the best with the rivals beaten
         RunUntil(() => console.ToString().Contains("List competitors:"));
         Assert.Contains("List competitors: [\"p2-rival-a\"]", console.ToString());
+
+        ui.CheckToShowGameOver(); // the run beat the best it started from: a new record, posted
+        Assert.Equal("BEST 7000", ui.m_LbScoreGameOverBest.text);
+        Assert.Contains("List competitors: []", console.ToString());
     }
 
     [Theory]
@@ -312,6 +316,25 @@ public class PlayJumpDropTests : PlayScene
         Assert.True(ui.m_UISecondChance.activeSelf);
         Assert.True(ui.m_ImgSaveLife.fillAmount > ring); // a fresh countdown
         Assert.Equal(1999, GameConfig.GetCoin());
+    }
+
+    [Fact]
+    public void ReviveByAdWithNoVideoReadyKeepsTheCountdownAndTheX2VideoAfterCancelPays()
+    {
+        GameConfig.SaveCoin(2000);
+        MainGameUI ui = BuildUI(GameConfig.MODE_DROP, 15);
+        ui.CheckToShowGameOver();
+        ui.OnClickSaveByAds(); // no video is ready yet
+        EngineLoop.Run(1f);
+        Assert.True(ui.m_ImgSaveLife.fillAmount < 0.95f);
+        ui.OnClickSaveCancel();
+        MyAdsManager.getInstance().OnLoadConfigFinish();
+        RunUntil(() => ui.m_LayoutBtns.activeSelf);
+        ui.OnClickShowAdsX2();
+        RunUntil(() => GameConfig.GetCoin() > 2000 || ui.m_UIMainGame.activeSelf);
+        Assert.False(ui.m_UIMainGame.activeSelf); // no revive
+        RunUntil(() => ui.m_BtnRetry.gameObject.activeSelf);
+        Assert.Equal(2020, GameConfig.GetCoin());
     }
 
     [Fact]

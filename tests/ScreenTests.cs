@@ -333,6 +333,29 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void SkinOfferLoginPromptLeavesLaterLoginsAloneOnceTheOfferIsClosed()
+    {
+        GameConfig.SaveCoin(300);
+        for (int i = 0; i <= ApplicationConfig.getInstance().CF_GAMEOVER_SHOW_SKIN_OFFER; i++) GameConfig.CountGameOver(GameConfig.MODE_JUMP);
+        PopupSkinOffer offer = PopupSkinOffer.getInstance();
+        Assert.True(offer.CheckSkinToOffer());
+        offer.Show(null);
+        for (int i = 0; i < 2; i++)
+        {
+            offer.OnClickUnlockCoin(); // logged out: the login prompt
+            MyPopup.getInstance().OnClickRight(); // LOGIN, then cancelled
+            EngineLoop.Run(0.2f);
+        }
+        offer.OnClickClose();
+        BallSkinManager.UnlockSkin(offer.m_SkinOffer.m_SkinName); // later, in the skin shop
+
+        LogIn("offer-2");
+        EngineLoop.Run(0.5f);
+        Assert.Equal("default", BallSkinManager.GetCurrentSkin());
+        Assert.DoesNotContain("already unlocked", PopupMessage());
+    }
+
+    [Fact]
     public void CoinUnlockNeedsTheCoinsAndALoginAndSetsTheServersCoinsFirst()
     {
         GameConfig.SaveCoin(100);
@@ -367,6 +390,39 @@ public class ScreenTests : GameTest
     }
 
     [Fact]
+    public void UnlockByAdsCountsEachVideoAndTheLastOneUnlocksTheSkin()
+    {
+        MyAdsManager.getInstance().OnLoadConfigFinish();
+        OpenScene(SceneConfig.SCENE_SKIN);
+        SceneSkin shop = BuildSkinShop();
+        Item(shop, "fire").OnClickSelect();
+        foreach (string seen in new[] { "1/3", "2/3", "unlocked" })
+        {
+            RunUntil(() => MyAdsManager.getInstance().CanShowRewardVideo());
+            shop.OnClickUnlockAds();
+            RunUntil(() => shop.m_LbCountAdsView.text == seen || BallSkinManager.IsUnlockSkin("fire"));
+        }
+        Assert.Equal(3, BallSkinManager.GetCountAdsUnclockSkin("fire"));
+        Assert.False(Item(shop, "fire").m_ImgLock.gameObject.activeSelf);
+        Assert.Equal("fire", BallSkinManager.GetCurrentSkin());
+        Assert.Equal(SceneConfig.SCENE_SKIN, SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void ALoginReloadsTheSkinsOfTheOpenShopOnly()
+    {
+        OpenScene(SceneConfig.SCENE_SKIN);
+        BuildSkinShop();
+        OpenScene(SceneConfig.SCENE_SKIN); // opened again: the first one is gone
+        BuildSkinShop();
+        StringWriter console = CaptureConsole();
+        LogIn("skin-2");
+        EngineLoop.Run(1f);
+        Assert.Single(console.ToString().Split('\n'), line => line.StartsWith("User data get coin") && line.Contains("skin"));
+        Assert.DoesNotContain("Exception", console.ToString());
+    }
+
+    [Fact]
     public void LeaderboardHighlightsOnlyTheLoggedInPlayersOwnRow()
     {
         GameConfig.SaveBestScore(9_000_003, GameConfig.MODE_JUMP); // posted on login
@@ -376,6 +432,7 @@ public class ScreenTests : GameTest
         RunUntil(() => jump.m_MyRank.m_LbName.text == "YOU");
         Assert.True(board.m_BtnLoginFB.gameObject.activeSelf);
         Assert.Equal("9000003", jump.m_MyRank.m_LbScore.text);
+        Assert.False(jump.m_MyRank.m_RankTag.m_ImgBrown.gameObject.activeSelf); // unranked: no cup
         Assert.All(jump.m_ListItem.Append(jump.m_MyRank), row => Assert.NotEqual(s_Highlight, row.m_LbName.color));
 
         LogInAs("board-2", "Player board-2");
@@ -404,6 +461,22 @@ public class ScreenTests : GameTest
         EngineLoop.Step();
         Assert.True(later == null);
         Assert.True(GameConfig.CanShowPopupRate());
+    }
+
+    [Fact]
+    public void APopupShownOverAnotherStaysUntilItsOwnClose()
+    {
+        MyPopup popup = MyPopup.getInstance();
+        EngineLoop.Step(); // up since the launch
+        PopupRate rate = PopupRate.NewInstance();
+        rate.OnClickStar(4);
+        rate.OnClickRate(); // "Thank you" for a second
+        popup.ShowPopupMsg("REVIVE", "Not enough coin", () => popup.ShowPopupLoading("Waiting"));
+        EngineLoop.Run(1.5f);
+        Assert.True(popup.transform.Find("PopupMessage").gameObject.activeSelf);
+        popup.OnClickCenter();
+        EngineLoop.Run(0.5f);
+        Assert.True(popup.transform.Find("PopupLoading").gameObject.activeSelf); // the one its callback showed
     }
 
     [Fact]
