@@ -11,19 +11,19 @@ public class APIConfig : MonoBehaviour
 
     public static APIConfig instance;
 
-    private string API_LOGIN_FB = "http://api.scoreboard.example/api/save_game_user";
-    private string API_POST_SCORE = "http://api.scoreboard.example/api/submit_score";
-    private string API_GET_RANK = "http://api.scoreboard.example/api/get_rank";
-    private string API_GET_COMPETITOR = "http://api.scoreboard.example/api/get_my_competitor";
-    private string API_GET_COMPETITOR_BY_STEP = "http://api.scoreboard.example/api/get_my_competitor_with_step";
-    private string API_SUBMIT_KEY_PUSH = "http://api.scoreboard.example/api/submit_key_push";
-    private string API_GET_AD_CONFIG = "http://api.scoreboard.example/api/game_ads_config";
-    private string API_GET_BASE_CONFIG = "http://api.scoreboard.example/api/game_base_config";
-    private string API_GET_USER_DATA = "http://api.scoreboard.example/api/get_user_data";
-    private string API_SET_USER_DATA = "http://api.scoreboard.example/api/save_user_data";
-    private string API_GET_LIST_TOURNAMENT = "http://api.scoreboard.example/api/game_get_tournament";
-    private string API_TOURNAMENT_DETAIL = "http://api.scoreboard.example/api/game_get_tournament_result";
-    private string API_ADD_TOURNAMENT_TRACK = "http://api.scoreboard.example/api/game_add_tournament_track";
+    private string API_LOGIN_FB = "https://api.scoreboard.example/api/save_game_user";
+    private string API_POST_SCORE = "https://api.scoreboard.example/api/submit_score";
+    private string API_GET_RANK = "https://api.scoreboard.example/api/get_rank";
+    private string API_GET_COMPETITOR = "https://api.scoreboard.example/api/get_my_competitor";
+    private string API_GET_COMPETITOR_BY_STEP = "https://api.scoreboard.example/api/get_my_competitor_with_step";
+    private string API_SUBMIT_KEY_PUSH = "https://api.scoreboard.example/api/submit_key_push";
+    private string API_GET_AD_CONFIG = "https://api.scoreboard.example/api/game_ads_config";
+    private string API_GET_BASE_CONFIG = "https://api.scoreboard.example/api/game_base_config";
+    private string API_GET_USER_DATA = "https://api.scoreboard.example/api/get_user_data";
+    private string API_SET_USER_DATA = "https://api.scoreboard.example/api/save_user_data";
+    private string API_GET_LIST_TOURNAMENT = "https://api.scoreboard.example/api/game_get_tournament";
+    private string API_TOURNAMENT_DETAIL = "https://api.scoreboard.example/api/game_get_tournament_result";
+    private string API_ADD_TOURNAMENT_TRACK = "https://api.scoreboard.example/api/game_add_tournament_track";
 
     private string passPhrase = "YOUR_PASS_PHRASE";
 

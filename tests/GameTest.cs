@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>
 /// Each test starts from a fresh persistent data folder, a fresh engine and a fixed random seed.
 /// The scoreboard stand-in runs once for the whole run on a free loopback port, reached through the
-/// proxy setting as the game reaches it.
+/// proxy setting as the game reaches it, its certificate trusted through SSL_CERT_FILE.
 /// </summary>
 [Collection("engine")]
 public abstract class GameTest : IDisposable
@@ -72,7 +72,8 @@ public abstract class GameTest : IDisposable
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         string dll = Path.Combine(AppContext.BaseDirectory, "Scoreboard.dll");
-        var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{port}")
+        string cert = Path.Combine(Path.GetTempPath(), "scoreboard-" + port + ".pem");
+        var server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls http://127.0.0.1:{port} --cert \"{cert}\"")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -81,13 +82,14 @@ public abstract class GameTest : IDisposable
         server.OutputDataReceived += (s, e) => { };
         server.BeginOutputReadLine();
         server.BeginErrorReadLine();
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (InvalidOperationException) { } };
+        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { server.Kill(); } catch (InvalidOperationException) { } File.Delete(cert); };
         var clock = Stopwatch.StartNew();
         while (true)
         {
             try { using (new TcpClient("127.0.0.1", port)) break; }
             catch (SocketException) when (clock.Elapsed.TotalSeconds < 30) { System.Threading.Thread.Sleep(100); }
         }
+        Environment.SetEnvironmentVariable("SSL_CERT_FILE", cert);
         Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
         return port;

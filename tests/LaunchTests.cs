@@ -32,7 +32,7 @@ public class LaunchTests : GameTest
         Assert.True(ApplicationConfig.getInstance().m_IsTutorial);
         string cached = MyUtils.ReadStringFromFile("base_config");
         Assert.Equal(MyUtils.Md5Sum(cached), MyUtils.ReadStringFromFile("base_config_md5"));
-        // the scoreboard's own values, not the bundled ones
+        // the scoreboard's own values (it answers over https only), not the bundled ones
         Assert.Equal(6, ApplicationConfig.getInstance().CF_GAMEOVER_SHOW_SKIN_OFFER);
         Assert.Equal(60, ApplicationConfig.getInstance().CF_SCORE_SHOW_POPUP_RATE_DROP);
         Assert.Equal(new[] { "standin-fan-interstitial", "standin-admob-interstitial", "video" },

@@ -1,16 +1,25 @@
-// Stand-in of the game's online scoreboard server: answers the /api/<name> endpoints that APIConfig calls.
+// Stand-in of the game's online scoreboard server: answers the /api/<name> endpoints that APIConfig calls, over https.
 using System;
+using System.Buffers;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Pipelines;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Connections;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
 namespace Scoreboard
@@ -18,6 +27,9 @@ namespace Scoreboard
     public static class Program
     {
         public const string DefaultUrl = "http://127.0.0.1:5080";
+        public const string ApiHost = "api.scoreboard.example";
+
+        static int tlsPort;
 
         static readonly Store store = new Store(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         static readonly JsonSerializerOptions jsonOut = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -39,6 +51,18 @@ namespace Scoreboard
                     return 2;
                 }
             }
+            // The game calls https://api.scoreboard.example through the proxy setting: a CONNECT to this
+            // address is carried to a second endpoint, on TLS with a certificate made for that host at
+            // each start, whose PEM goes to the file named by --cert for the client to trust.
+            X509Certificate2 certificate = Certificate(ApiHost);
+            string certFile = builder.Configuration["cert"];
+            if (!string.IsNullOrWhiteSpace(certFile)) File.WriteAllText(certFile, certificate.ExportCertificatePem());
+            builder.WebHost.UseUrls(urls + ";https://127.0.0.1:0");
+            builder.WebHost.ConfigureKestrel(k =>
+            {
+                k.ConfigureEndpointDefaults(l => l.Use(Tunnel));
+                k.ConfigureHttpsDefaults(h => h.ServerCertificate = certificate);
+            });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.Logging.AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
 
@@ -56,16 +80,64 @@ namespace Scoreboard
             Map(app, "game_get_tournament_result", GetTournamentResult);
             Map(app, "game_add_tournament_track", AddTournamentTrack);
             // Anything else (avatar pictures, other paths) gets the framework's 404.
-            app.Run();
+            app.Start();
+            tlsPort = new Uri(app.Urls.First(u => u.StartsWith("https:", StringComparison.Ordinal))).Port;
+            app.WaitForShutdown();
             return 0;
         }
 
-        /// <summary>Maps /api/name for POST (form body) and GET (query), runs the handler under the store
-        /// lock and prints one line per request.</summary>
+        /// <summary>A self-signed certificate for the host.</summary>
+        static X509Certificate2 Certificate(string host)
+        {
+            CertificateRequest request = new CertificateRequest("CN=" + host, RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            SubjectAlternativeNameBuilder names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName(host);
+            request.CertificateExtensions.Add(names.Build());
+            return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
+        }
+
+        /// <summary>How a client reaches an https URL through a proxy: "CONNECT host:port" is answered, then
+        /// the connection is carried to the TLS endpoint. Any other request is served as it comes.</summary>
+        static ConnectionDelegate Tunnel(ConnectionDelegate next)
+        {
+            return async connection =>
+            {
+                PipeReader input = connection.Transport.Input;
+                while (true)
+                {
+                    ReadResult read = await input.ReadAsync();
+                    string head = Encoding.ASCII.GetString(read.Buffer.ToArray());
+                    int end = head.IndexOf("\r\n\r\n", StringComparison.Ordinal);
+                    if (head.StartsWith("CONNECT ", StringComparison.Ordinal) && end >= 0)
+                    {
+                        input.AdvanceTo(read.Buffer.GetPosition(end + 4));
+                        break;
+                    }
+                    if (read.IsCompleted || !"CONNECT ".StartsWith(head, StringComparison.Ordinal) && !head.StartsWith("CONNECT ", StringComparison.Ordinal))
+                    {
+                        input.AdvanceTo(read.Buffer.Start);
+                        await next(connection);
+                        return;
+                    }
+                    input.AdvanceTo(read.Buffer.Start, read.Buffer.End);
+                }
+                await connection.Transport.Output.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+                using (TcpClient tls = new TcpClient())
+                {
+                    await tls.ConnectAsync(IPAddress.Loopback, tlsPort);
+                    NetworkStream stream = tls.GetStream();
+                    await Task.WhenAny(input.AsStream().CopyToAsync(stream), stream.CopyToAsync(connection.Transport.Output.AsStream()));
+                }
+            };
+        }
+
+        /// <summary>Maps /api/name for POST (form body) and GET (query) over https, runs the handler under the
+        /// store lock and prints one line per request.</summary>
         static void Map(WebApplication app, string name, Func<Dictionary<string, string>, (JsonObject body, string note)> handler)
         {
             app.MapMethods("/api/" + name, new[] { "GET", "POST" }, async (HttpContext ctx) =>
             {
+                if (!ctx.Request.IsHttps) return Results.NotFound();
                 Dictionary<string, string> form = new Dictionary<string, string>();
                 foreach (KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues> kv in ctx.Request.Query) form[kv.Key] = kv.Value.ToString();
                 if (ctx.Request.HasFormContentType)

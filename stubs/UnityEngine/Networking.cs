@@ -1,10 +1,12 @@
-// Stand-in for Unity's web requests (UnityEngine.Networking.UnityWebRequest, WWWForm, WWW): real HTTP through one HttpClient that honours http_proxy.
+// Stand-in for Unity's web requests (UnityEngine.Networking.UnityWebRequest, WWWForm, WWW): real HTTP through one HttpClient that honours http_proxy and https_proxy.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
@@ -29,7 +31,8 @@ namespace UnityEngine.Networking
     }
 
     /// <summary>
-    /// Sent asynchronously through one shared HttpClient (whose default proxy is read from http_proxy); the
+    /// Sent asynchronously through one shared HttpClient (whose default proxy is read from http_proxy and
+    /// https_proxy; a server certificate is checked as the system does, see IsTrusted); the
     /// results appear on the main thread. A failed connection sets isNetworkError, an HTTP 4xx/5xx answer
     /// sets isHttpError; both set error.
     /// </summary>
@@ -38,7 +41,22 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
 
-        private static readonly HttpClient s_Client = new HttpClient();
+        private static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { SslOptions = { RemoteCertificateValidationCallback = IsTrusted } });
+
+        /// <summary>Trusted as the system decides; a certificate whose only fault is an unknown root is also
+        /// trusted when it chains to one in the file that the standard setting SSL_CERT_FILE names.</summary>
+        private static bool IsTrusted(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors)
+        {
+            string file = Environment.GetEnvironmentVariable("SSL_CERT_FILE");
+            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || string.IsNullOrEmpty(file) || !File.Exists(file)) return errors == SslPolicyErrors.None;
+            using (var own = new X509Chain())
+            {
+                own.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                own.ChainPolicy.CustomTrustStore.ImportFromPemFile(file);
+                own.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                return own.Build((X509Certificate2)certificate);
+            }
+        }
 
         private byte[] m_Body;
         private string m_ContentType;
