@@ -317,6 +317,7 @@ public class AdmobController : MonoBehaviour
         if (m_OnVideoFinish != null)
         {
             m_OnVideoFinish(false);
+            m_OnVideoFinish = null;
         }
         
     }
@@ -329,6 +330,7 @@ public class AdmobController : MonoBehaviour
         if (m_OnVideoFinish != null)
         {
             m_OnVideoFinish(true);
+            m_OnVideoFinish = null;
         }        
     }
 
