@@ -108,12 +108,13 @@ namespace Scoreboard
                     ReadResult read = await input.ReadAsync();
                     string head = Encoding.ASCII.GetString(read.Buffer.ToArray());
                     int end = head.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-                    if (head.StartsWith("CONNECT ", StringComparison.Ordinal) && end >= 0)
+                    bool connect = head.StartsWith("CONNECT ", StringComparison.Ordinal);
+                    if (connect && end >= 0)
                     {
                         input.AdvanceTo(read.Buffer.GetPosition(end + 4));
                         break;
                     }
-                    if (read.IsCompleted || !"CONNECT ".StartsWith(head, StringComparison.Ordinal) && !head.StartsWith("CONNECT ", StringComparison.Ordinal))
+                    if (read.IsCompleted || !connect && !"CONNECT ".StartsWith(head, StringComparison.Ordinal))
                     {
                         input.AdvanceTo(read.Buffer.Start);
                         await next(connection);
