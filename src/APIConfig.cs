@@ -112,8 +112,8 @@ public class APIConfig : MonoBehaviour
             string text = uwr.downloadHandler.text;
             try
             {
-                JSONNode jSONNode = JSON.Parse(text);
-                string status = jSONNode["status"].Value;
+                JSONNode node = JSON.Parse(text);
+                string status = node["status"].Value;
                 if (status.Equals("0"))
                 {
                     GameConfig.SetIsSaveOneSignalID(true);
@@ -360,8 +360,8 @@ public class APIConfig : MonoBehaviour
                     string text = obj.request_data;
                     try
                     {
-                        JSONNode jSONNode = JSON.Parse(text);
-                        string value = jSONNode["data"]["value"].Value;
+                        JSONNode node = JSON.Parse(text);
+                        string value = node["data"]["value"].Value;
                         JSONNode skinData = JSON.Parse(value);
 
                         string current_skin = skinData["current_skin"].Value;
@@ -446,8 +446,8 @@ public class APIConfig : MonoBehaviour
                     string text = obj.request_data;
                     try
                     {
-                        JSONNode jSONNode = JSON.Parse(text);
-                        string value = jSONNode["data"]["value"].Value;
+                        JSONNode node = JSON.Parse(text);
+                        string value = node["data"]["value"].Value;
                         int curCoin = int.Parse(value);
                         if (curCoin >= GameConfig.GetCoin())
                         {
