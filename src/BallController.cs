@@ -209,9 +209,9 @@ public class BallController : MonoBehaviour {
         Vector2 velocity = m_RigidBody.velocity;
         gameObject.SetActive(false);
         // The int overload of Random.Range excludes the upper bound, giving 4 or 5 fragments.
-        int num = Random.Range(4, 6);
+        int fragCount = Random.Range(4, 6);
         BallFragController frag = Resources.Load<BallFragController>("Prefabs/GamePlay/balls/Frags/frag");
-        for (int i = 0; i < num; i++) {
+        for (int i = 0; i < fragCount; i++) {
             BallFragController objFrag = Instantiate(frag.gameObject).GetComponent<BallFragController>();
             objFrag.transform.localScale = new Vector3(1, 1, 1) * Random.Range(0.3f, 1f);
             objFrag.transform.position = Random.insideUnitSphere * 1f + this.transform.position;
