@@ -161,13 +161,13 @@ public class OrbitalController : MonoBehaviour
             transform.position = position;
             rigidbody2d.bodyType = RigidbodyType2D.Dynamic;
             rigidbody2d.gravityScale = 6f;
-            Vector2 vector2 = Random.insideUnitCircle * 20f;
+            Vector2 launchVelocity = Random.insideUnitCircle * 20f;
             // Flipping y means the launch never points downward; gravity then pulls it back.
-            if (vector2.y<0)
+            if (launchVelocity.y<0)
             {
-                vector2.y = -vector2.y;
+                launchVelocity.y = -launchVelocity.y;
             }
-            rigidbody2d.velocity = vector2;
+            rigidbody2d.velocity = launchVelocity;
             // A flying ball no longer touches anything during its 3 s before removal.
             GetComponent<Collider2D>().enabled = false;
         }
