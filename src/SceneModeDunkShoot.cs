@@ -382,7 +382,7 @@ public class SceneModeDunkShoot : MyScene {
 		m_TargetBasket.Show();
 
 		if (orbitan != null) {
-			OrbitanController newOrbitan = Instantiate (orbitan) as OrbitanController;
+			OrbitanController newOrbitan = Instantiate (orbitan);
 			newOrbitan.transform.SetParent (m_TargetBasket.transform);
 			newOrbitan.transform.localPosition = Vector3.zero;
 			newOrbitan.HideTrail ();
@@ -414,7 +414,7 @@ public class SceneModeDunkShoot : MyScene {
 		if (m_MainGameUI.GetLifeRemain () < m_MainGameUI.m_MaxLife) {
 			int randomLife = UnityEngine.Random.Range (0, 4);
 			if (randomLife == 1) {
-				LifeController lifeController = Instantiate (mPrefLife) as LifeController;
+				LifeController lifeController = Instantiate (mPrefLife);
 				lifeController.transform.position = m_TargetBasket.m_DunkPosStart + new Vector3 (0, 1f, 0);
 			}
 		}
@@ -522,7 +522,7 @@ public class SceneModeDunkShoot : MyScene {
 		}
 		listObjMsg.Add (new GameMsgController.ObjGameMsg ("+" + scoreBonus, mColorMsgScore, 2));
 		for (int i = 0; i < listObjMsg.Count; i++) {
-			GameMsgController msgController = Instantiate (mMsgController) as GameMsgController;
+			GameMsgController msgController = Instantiate (mMsgController);
 			// Messages are stacked upward 0.7 units apart with the first one highest, and each
 			// appears 0.2 s after the previous one.
 			msgController.transform.position = m_TargetBasket.transform.position + (new Vector3 (0, 0.7f, 0) * (listObjMsg.Count - 1 - i));
@@ -679,7 +679,7 @@ public class SceneModeDunkShoot : MyScene {
 	public void OnBounce(Vector3 contactPoint) {
 		m_BounceCount += 1;
 		if (m_BallController.m_RigidBody.velocity.magnitude >= 2f) {
-			ParticleSystem particleBounce = Instantiate (m_PrefBounceEffect) as ParticleSystem;
+			ParticleSystem particleBounce = Instantiate (m_PrefBounceEffect);
 			particleBounce.Play ();
 			particleBounce.transform.position = contactPoint;
 			Destroy (particleBounce.gameObject, 2f);
@@ -689,7 +689,7 @@ public class SceneModeDunkShoot : MyScene {
 	public void OnCollisionWithEdge(Vector3 contactPoint) {
 		m_CollideWithEdge = true;
 		if (m_BallController.m_RigidBody.velocity.magnitude >= 2f) {
-			ParticleSystem particleBounce = Instantiate (m_PrefBounceEffect) as ParticleSystem;
+			ParticleSystem particleBounce = Instantiate (m_PrefBounceEffect);
 			particleBounce.Play ();
 			particleBounce.transform.position = contactPoint;
 			Destroy (particleBounce.gameObject, 2f);
