@@ -290,7 +290,7 @@ public class SceneModeDunkShoot : MyScene {
 		BasketDunkShoot newBasketPref = mPrefBasketNormal;
 		OrbitanController orbitan = null;
 
-		float posHight = 0;
+		float posX = 0;
 		float angleRot = 0;
 	
 
@@ -334,11 +334,11 @@ public class SceneModeDunkShoot : MyScene {
 			isNextMove = false;
 		}
 
-		posHight = UnityEngine.Random.Range (1.5f, 2f);
+		posX = UnityEngine.Random.Range (1.5f, 2f);
 		if (isNextMove) {
 			// For a moving basket this offset is subtracted from m_Dunk_PosX below, so the basket
 			// sits 0 to 2.5 units from the centre line instead of near the side.
-			posHight = m_Dunk_PosX - UnityEngine.Random.Range(0, 2.5f);
+			posX = m_Dunk_PosX - UnityEngine.Random.Range(0, 2.5f);
 		}
 
 		float rangeRandomAngle = newBasketPref.m_RangeRandomAngle;
@@ -372,8 +372,8 @@ public class SceneModeDunkShoot : MyScene {
 		m_BounceLeft.transform.position = new Vector3(m_BounceLeft.transform.position.x,m_TargetPosY,0);
 		m_BouceRight.transform.position = new Vector3(m_BouceRight.transform.position.x,m_TargetPosY,0);
 		// m_Direct is +1 or -1 here, which puts the basket on the side the ball is moving toward.
-		// Example: m_Dunk_PosX 4, posHight 1.5, direction left gives x = -2.5.
-		Vector3 randomPos = new Vector3 (m_Direct * (m_Dunk_PosX - posHight), m_TargetPosY, 0);
+		// Example: m_Dunk_PosX 4, posX 1.5, direction left gives x = -2.5.
+		Vector3 randomPos = new Vector3 (m_Direct * (m_Dunk_PosX - posX), m_TargetPosY, 0);
 		m_TargetBasket.transform.SetParent (mBasketRig.transform);
 		m_TargetBasket.SetPositionInfo (m_Direct, randomPos, false,angleRot);
 		
