@@ -344,7 +344,7 @@ public class SceneModeDunkLine : MyScene
         OrbitanController _orbitanController = null;
         float _disY = mBasketDistanceY;
         float _posX = 0;
-        float _posYPlusNext = 0;
+        float _deltaRotation = 0;
         mBasketID++;
         mPrefBasket = GetCurrentBasketPrefab();
 
@@ -388,7 +388,7 @@ public class SceneModeDunkLine : MyScene
         Vector3 _posNext = new Vector3(m_Direct * (m_Dunk_PosX - _posX), m_TargetPosY);
         m_TargetBasket.transform.SetParent(mBasketRig.transform);
         m_TargetBasket.SetPositionInfo(m_Direct, _posNext, false,
-            _posYPlusNext);
+            _deltaRotation);
 
         m_TargetBasket.SetBall(m_BallController);
         m_TargetBasket.Show();

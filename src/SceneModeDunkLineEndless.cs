@@ -397,7 +397,7 @@ public class SceneModeDunkLineEndless : MyScene
 
         float nextPosY = mBasketDistanceY;
         float nextPosX;
-        float ballPosX;
+        float deltaRotation;
 
 
         // The index is advanced before the lookup, so the -1 set by a reset selects the first
@@ -407,7 +407,7 @@ public class SceneModeDunkLineEndless : MyScene
         mPrefBasket = GetCurrentBasketPrefab();
 
         nextPosY = mBasketDistanceY;
-        ballPosX = 0;
+        deltaRotation = 0;
 
         // When a test basket prefab is assigned, it replaces the random pick for every basket.
         if (mPrefabTestBasket != null)
@@ -463,7 +463,7 @@ public class SceneModeDunkLineEndless : MyScene
             m_TargetPosY, 0f);
 
         m_TargetBasket.transform.SetParent(mBasketRig.transform);
-        m_TargetBasket.SetPositionInfo(m_Direct, pos, false, ballPosX);
+        m_TargetBasket.SetPositionInfo(m_Direct, pos, false, deltaRotation);
         m_TargetBasket.SetBall(m_BallController);
 
         m_TargetBasket.Show();
