@@ -188,7 +188,7 @@ public class SceneModeDrop : MyScene {
 		// its max.
 		float height = 65;
 		float posX = 0;
-		float startLeft = 0;
+		float rotate = 0;
 		bool back = true;
 
 		if (m_Score < 15) {
@@ -205,7 +205,7 @@ public class SceneModeDrop : MyScene {
 		// m_CountDunk.
 		if (m_Score >= 15 && m_CountDunk >= Random.Range (2, 7)) {
 			if(m_CountDunk >= 4){
-				startLeft = Random.Range (-20, 20);
+				rotate = Random.Range (-20, 20);
 			}
 			if(m_Score >= 30 && Random.Range(1, 4) >= 3){
 				back = false;
@@ -217,7 +217,7 @@ public class SceneModeDrop : MyScene {
 		// Example: height 60, m_Height 18, m_Width 10 gives Y = 18 - 6 = 12. m_Direct mirrors X to
 		// the right or left side.
 		Vector3 position = new Vector3(m_Direct * (m_Dunk_PosX - posX), m_Height - m_Width * (height / 100), 0);
-		dunk.SetPositionInfo (m_Direct, position, back, startLeft);
+		dunk.SetPositionInfo (m_Direct, position, back, rotate);
 
 		dunk.SetBall (m_CurrentBall);
 		dunk.Show ();
