@@ -295,9 +295,9 @@ public class SceneModeJump : MyScene
     //==============
     public void OnDunkHitted(float ballSpeed)
     {
-        int scoreBounce = GameConfig.GetScoreFromSpeed(ballSpeed);
+        int score = GameConfig.GetScoreFromSpeed(ballSpeed);
 
-        if (scoreBounce >= 2)
+        if (score >= 2)
         {
             //count combo
             int oldCombo = m_BallController.m_CountCombo;
@@ -306,11 +306,11 @@ public class SceneModeJump : MyScene
                 m_BallController.CountCombo();
             }
 
-            Color mColor = Color.white;
+            Color splashColor = Color.white;
             if (m_BallController.m_CountCombo >= 3)
             {
                 m_CameraShake.Shake(1.2f, 4, 20);
-                mColor = m_BallController.m_SkinColor;
+                splashColor = m_BallController.m_SkinColor;
 
                 Vector3 startPos = m_Ground.transform.position;
                 startPos.x = m_BallController.transform.position.x;
@@ -323,7 +323,7 @@ public class SceneModeJump : MyScene
                     ShowCongrats(startPos);
                 }
             }
-            m_SplashEffect.StartEffect(mColor);
+            m_SplashEffect.StartEffect(splashColor);
 
             //sound
             SoundManager.getInstance().PlaySound(SoundConfig.sfx_score_combo);
@@ -331,7 +331,7 @@ public class SceneModeJump : MyScene
             m_PerfectCount += 1;
             if (m_PerfectCount >= 2)
             {
-                scoreBounce += m_PerfectCount;
+                score += m_PerfectCount;
             }
         }
         else
@@ -348,7 +348,7 @@ public class SceneModeJump : MyScene
 
         m_MainGameUI.ShowPerfectCount(m_PerfectCount);
 
-        DoGetScore(scoreBounce);
+        DoGetScore(score);
     }
 
     //when user watch ads and continue play
