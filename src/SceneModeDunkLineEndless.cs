@@ -256,12 +256,12 @@ public class SceneModeDunkLineEndless : MyScene
 
         for (int i = 0; i < mListPrefBasket.Count; i++)
         {
-            BasketDunkLine o = mListPrefBasket[i];
+            BasketDunkLine temp = mListPrefBasket[i];
             // j is drawn from i up to the end, which keeps every order equally likely.
             int j = UnityEngine.Random.Range(i, mListPrefBasket.Count);
 
             mListPrefBasket[i] = mListPrefBasket[j];
-            mListPrefBasket[j] = o;
+            mListPrefBasket[j] = temp;
         }
     }
     #endregion
@@ -371,13 +371,13 @@ public class SceneModeDunkLineEndless : MyScene
 
         // Child objects named "trap" are removed once the basket becomes current, so they only act
         // while it is the target.
-        Transform[] ts = m_CurrentBasket.
+        Transform[] children = m_CurrentBasket.
             GetComponentsInChildren<Transform>();
-        foreach (Transform o in ts)
+        foreach (Transform child in children)
         {
-            if (o.gameObject.name.Equals("trap"))
+            if (child.gameObject.name.Equals("trap"))
             {
-                Destroy(o.gameObject);
+                Destroy(child.gameObject);
             }
         }
     }
@@ -493,8 +493,8 @@ public class SceneModeDunkLineEndless : MyScene
             int r = UnityEngine.Random.Range(0, 4);
             if (r == 1)
             {
-                var l = Instantiate(mPrefLife);
-                l.transform.position = m_TargetBasket.m_DunkPosStart + new Vector3(0, 1f, 0);
+                var life = Instantiate(mPrefLife);
+                life.transform.position = m_TargetBasket.m_DunkPosStart + new Vector3(0, 1f, 0);
             }
         }
     }
@@ -633,14 +633,14 @@ public class SceneModeDunkLineEndless : MyScene
 
         for (int i = 0; i < msgs.Count; i++)
         {
-            var o = Instantiate(mMsgController);
+            var msg = Instantiate(mMsgController);
             // Messages are stacked upward 0.7 per slot, with the first message highest, and are
             // revealed 0.2 s apart.
-            o.transform.position = m_TargetBasket.transform.position +
+            msg.transform.position = m_TargetBasket.transform.position +
                                    new Vector3(0, 0.7f, 0) *
                                    (msgs.Count - 1 - i);
 
-            o.ShowWithDelay(msgs[i], i * 0.2f);
+            msg.ShowWithDelay(msgs[i], i * 0.2f);
         }
 
         msgs.Clear();
@@ -683,17 +683,17 @@ public class SceneModeDunkLineEndless : MyScene
 
         // The replacement copies the old target's position, rotation and flip before the old one
         // is destroyed.
-        BasketDunkLine o =
+        BasketDunkLine newTargetBasket =
             Instantiate(mPrefBasket.gameObject).GetComponent
                 <BasketDunkLine>();
-        o.transform.position = m_TargetBasket.transform.position;
-        o.transform.rotation = m_TargetBasket.transform.rotation;
-        o.transform.localScale = m_TargetBasket.transform.localScale;
-        o.transform.parent = m_TargetBasket.transform.parent;
+        newTargetBasket.transform.position = m_TargetBasket.transform.position;
+        newTargetBasket.transform.rotation = m_TargetBasket.transform.rotation;
+        newTargetBasket.transform.localScale = m_TargetBasket.transform.localScale;
+        newTargetBasket.transform.parent = m_TargetBasket.transform.parent;
 
         Destroy(m_TargetBasket.gameObject);
 
-        m_TargetBasket = o;
+        m_TargetBasket = newTargetBasket;
         m_TargetBasket.SetCurrentBasket(false);
         m_TargetBasket.name = "BasketBoard_Target";
         m_TargetBasket.m_IsActive = true;
