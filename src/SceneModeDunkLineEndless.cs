@@ -417,8 +417,7 @@ public class SceneModeDunkLineEndless : MyScene
 
         nextPosX = mBasketPosX;
 
-        var o = Instantiate(mPrefBasket.gameObject);
-        m_TargetBasket = o.GetComponent<BasketDunkLine>();
+        m_TargetBasket = Instantiate(mPrefBasket.gameObject).GetComponent<BasketDunkLine>();
         m_TargetBasket.SetCurrentBasket(false);
         m_TargetBasket.name = "BasketBoard_Target";
         m_TargetBasket.m_IsActive = true;
