@@ -75,7 +75,7 @@ public class MyPopup : MonoBehaviour
     {
         if (instance == null)
         {
-            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/MyPopup")) as GameObject;
+            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/MyPopup"));
             o.name = "MyPopup";
             instance = o.GetComponent<MyPopup>();
         }

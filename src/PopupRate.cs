@@ -17,7 +17,7 @@ public class PopupRate : MonoBehaviour
     /// </summary>
     public static PopupRate NewInstance()
     {
-        GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/PopupRate")) as GameObject;
+        GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/PopupRate"));
         o.name = "PopupRate";
         MyFirebase.getInstance().TrackEvent(MyFirebase.Event.EVENT_RATE_SHOW);
         return o.GetComponent<PopupRate>();

@@ -29,7 +29,7 @@ public class PopupSetting : MonoBehaviour {
     {
         if (instance == null)
         {
-            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/PopupSetting")) as GameObject;
+            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/PopupSetting"));
             o.name = "PopupSetting";
             instance = o.GetComponent<PopupSetting>();
         }
