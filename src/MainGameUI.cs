@@ -395,11 +395,11 @@ public class MainGameUI : MonoBehaviour
         return m_CountSaveLife == 0 && m_Score >= showSaveLifeMinScore && (MyAdsManager.getInstance().CanShowRewardVideo() || GameConfig.GetCoin() >= GameConfig.PRICE_FOR_SAVE_LIFE);
     }
 
-    public void UpdateTimer(float m_Time, float m_MaxTime)
+    public void UpdateTimer(float time, float maxTime)
 	{
 		// The slider runs from 0 to 100. Its bar turns to the end color below 20 and is hidden
 		// while the timer is full.
-		m_SliderTimer.value = m_Time / m_MaxTime * 100;
+		m_SliderTimer.value = time / maxTime * 100;
 		m_SliderProgress.color = m_SliderTimer.value >= 20 ? m_SliderColorStart : m_SliderColorEnd;
 		m_SliderTimer.gameObject.SetActive(m_SliderTimer.value >= 100 ? false : true);
 	}
