@@ -684,8 +684,7 @@ public class MainGameUI : MonoBehaviour
             else
             {
                 m_IsNewRecord = true;
-                List<string> list = new List<string>();
-                RankManager.getInstance().PostScore(ApplicationConfig.getInstance().m_GameMode, m_Score, list);
+                RankManager.getInstance().PostScore(ApplicationConfig.getInstance().m_GameMode, m_Score, new List<string>());
             }
         }
 
