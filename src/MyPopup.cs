@@ -93,8 +93,8 @@ public class MyPopup : MonoBehaviour
         // bar stays upright.
         if (m_RotateProgress)
         {
-            var temp = m_ImgLoading.transform.rotation.eulerAngles + new Vector3(0, 0, Time.deltaTime * m_RotateSpeed);
-            m_ImgLoading.transform.rotation = Quaternion.Euler(temp);
+            var eulerAngles = m_ImgLoading.transform.rotation.eulerAngles + new Vector3(0, 0, Time.deltaTime * m_RotateSpeed);
+            m_ImgLoading.transform.rotation = Quaternion.Euler(eulerAngles);
         }
     }
 
