@@ -12,8 +12,8 @@ public class BallSkinManager : MonoBehaviour {
         if (instance == null) {
             // If no scene instance exists, this returns the component on the unspawned prefab
             // asset, and Awake does not run for it.
-            GameObject prefa = (GameObject)Resources.Load("Prefabs/BallSkinManager");
-            instance = prefa.GetComponent<BallSkinManager>();
+            GameObject prefab = (GameObject)Resources.Load("Prefabs/BallSkinManager");
+            instance = prefab.GetComponent<BallSkinManager>();
         }
         return instance;
     }
@@ -96,9 +96,9 @@ public class BallSkinManager : MonoBehaviour {
         return PlayerPrefs.GetInt("unlock_" + name, 0) > 0;
     }
 
-    public static void UnlockSkin(string name, bool unclock = true) {
+    public static void UnlockSkin(string name, bool unlock = true) {
         // Passing false locks the skin again by storing 0.
-        PlayerPrefs.SetInt("unlock_" + name, (unclock) ? 1 : 0);
+        PlayerPrefs.SetInt("unlock_" + name, (unlock) ? 1 : 0);
         PlayerPrefs.Save();
     }
 
@@ -140,8 +140,8 @@ public class BallSkinManager : MonoBehaviour {
 
     public static string GetRandomSkin() {
         // This throws if m_ListSkin is empty.
-        int rd = Random.Range(0, getInstance().m_ListSkin.Count);
-        BallSkin skin = getInstance().m_ListSkin[rd];
+        int index = Random.Range(0, getInstance().m_ListSkin.Count);
+        BallSkin skin = getInstance().m_ListSkin[index];
         return skin.m_SkinName;
     }
 }
