@@ -63,8 +63,7 @@ public class BallSkinManager : MonoBehaviour {
 
     public static GameObject GetSkinBall(string name) {
         string path = GetSkinPath(name);
-        GameObject objSkin = Resources.Load(path) as GameObject;
-        return objSkin;
+        return Resources.Load(path) as GameObject;
     }
 
     public static string GetCurrentSkin() {
