@@ -69,7 +69,6 @@ public class SceneSkin : MyScene, IOnSkinChoose
     {
         m_FitCamera.SetupScreenAndCamera(10f);
         float height = m_FitCamera.heightToBeSeen;
-        float width = m_FitCamera.widthToBeSeen;
         m_LeftWall.transform.position = new Vector3(-m_FitCamera.widthToBeSeen / 2 - 1, 0, 0);
         m_RightWall.transform.position = new Vector3(m_FitCamera.widthToBeSeen / 2 + 1, 0, 0);
         m_Top.transform.position = new Vector3(0, height, 0);
