@@ -333,16 +333,16 @@ public class SceneSkin : MyScene, IOnSkinChoose
         m_IsDragging = false;
 
         //checkk Center
-        ItemSkinController nearly = listSkins[0];
+        ItemSkinController nearest = listSkins[0];
         foreach (ItemSkinController item in listSkins)
         {
-            if (Mathf.Abs(item.transform.position.x - m_ScreenCenter) <= Mathf.Abs(nearly.transform.position.x - m_ScreenCenter))
+            if (Mathf.Abs(item.transform.position.x - m_ScreenCenter) <= Mathf.Abs(nearest.transform.position.x - m_ScreenCenter))
             {
-                nearly = item;
+                nearest = item;
             }
         }
 
-        OnSkinChoose(nearly);
+        OnSkinChoose(nearest);
     }
 
     //xuli quang cao
