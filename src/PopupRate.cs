@@ -43,7 +43,6 @@ public class PopupRate : MonoBehaviour
 
     public void OnClickLater()
     {
-        var numShow = GameConfig.GetCountShowPopupRate();
         MyFirebase.getInstance().TrackEvent(MyFirebase.Event.EVENT_RATE_CLICK_CANCEL);
         Destroy(gameObject);
     }
@@ -56,7 +55,6 @@ public class PopupRate : MonoBehaviour
     {
         if (m_StarRate >= 5)
         {
-            var numShow = GameConfig.GetCountShowPopupRate();
             MyFirebase.getInstance().TrackEvent(MyFirebase.Event.EVENT_RATE_CLICK_RATE);
 
             GameConfig.SetCanShowPopupRate(false);
