@@ -35,26 +35,26 @@ public class GameMsgController : MonoBehaviour {
 		// pop.
 		transform.localScale = new Vector3 (0.2f, 0.2f, 0.2f);
 
-		float timeDynamic = 0.2f;
+		float timeMove = 0.2f;
 
-		Sequence seq2 = DOTween.Sequence ();
-		seq2.Append (transform.DOScale (new Vector3 (1.8f, 1.8f, 1.8f), 0.2f));
-		seq2.Append (transform.DOScale (new Vector3 (1f, 1f, 1f), 0.1f));
-		seq2.Play ();
+		Sequence seqScale = DOTween.Sequence ();
+		seqScale.Append (transform.DOScale (new Vector3 (1.8f, 1.8f, 1.8f), 0.2f));
+		seqScale.Append (transform.DOScale (new Vector3 (1f, 1f, 1f), 0.1f));
+		seqScale.Play ();
 
 		//show text
-		Sequence seq1 = DOTween.Sequence ();
+		Sequence seqMove = DOTween.Sequence ();
 		// Moves relative to the current position, so other moves on this transform still add up.
-		seq1.Append (transform.DOBlendableLocalMoveBy (new Vector3 (0f, 1.6f, 0f), timeDynamic,false));
-		seq1.AppendInterval (1f);
+		seqMove.Append (transform.DOBlendableLocalMoveBy (new Vector3 (0f, 1.6f, 0f), timeMove,false));
+		seqMove.AppendInterval (1f);
 		// Total run is 0.2s rise + 1s hold + 0.3s fade = 1.5s before the object is destroyed.
-		seq1.Append (mLbMsg.DOFade (0f, 0.3f));
+		seqMove.Append (mLbMsg.DOFade (0f, 0.3f));
 
 		//on running finish
-		seq1.AppendCallback (() => {
+		seqMove.AppendCallback (() => {
 			OnShowFinish();	
 		});
-		seq1.Play ();
+		seqMove.Play ();
 	}
 
 	/// <summary>
