@@ -75,7 +75,7 @@ public class MyPopup : MonoBehaviour
     {
         if (instance == null)
         {
-            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/MyPopup")) as GameObject;
+            GameObject o = Instantiate(Resources.Load<GameObject>("Prefabs/UI/MyPopup"));
             o.name = "MyPopup";
             instance = o.GetComponent<MyPopup>();
         }
@@ -93,8 +93,8 @@ public class MyPopup : MonoBehaviour
         // bar stays upright.
         if (m_RotateProgress)
         {
-            var temp = m_ImgLoading.transform.rotation.eulerAngles + new Vector3(0, 0, Time.deltaTime * m_RotateSpeed);
-            m_ImgLoading.transform.rotation = Quaternion.Euler(temp);
+            var eulerAngles = m_ImgLoading.transform.rotation.eulerAngles + new Vector3(0, 0, Time.deltaTime * m_RotateSpeed);
+            m_ImgLoading.transform.rotation = Quaternion.Euler(eulerAngles);
         }
     }
 

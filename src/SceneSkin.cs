@@ -69,7 +69,6 @@ public class SceneSkin : MyScene, IOnSkinChoose
     {
         m_FitCamera.SetupScreenAndCamera(10f);
         float height = m_FitCamera.heightToBeSeen;
-        float width = m_FitCamera.widthToBeSeen;
         m_LeftWall.transform.position = new Vector3(-m_FitCamera.widthToBeSeen / 2 - 1, 0, 0);
         m_RightWall.transform.position = new Vector3(m_FitCamera.widthToBeSeen / 2 + 1, 0, 0);
         m_Top.transform.position = new Vector3(0, height, 0);
@@ -334,16 +333,16 @@ public class SceneSkin : MyScene, IOnSkinChoose
         m_IsDragging = false;
 
         //checkk Center
-        ItemSkinController nearly = listSkins[0];
+        ItemSkinController nearest = listSkins[0];
         foreach (ItemSkinController item in listSkins)
         {
-            if (Mathf.Abs(item.transform.position.x - m_ScreenCenter) <= Mathf.Abs(nearly.transform.position.x - m_ScreenCenter))
+            if (Mathf.Abs(item.transform.position.x - m_ScreenCenter) <= Mathf.Abs(nearest.transform.position.x - m_ScreenCenter))
             {
-                nearly = item;
+                nearest = item;
             }
         }
 
-        OnSkinChoose(nearly);
+        OnSkinChoose(nearest);
     }
 
     //xuli quang cao
